@@ -1,0 +1,11 @@
+namespace AnimationOrTween
+{
+	/// <summary>
+	/// Whether to enable the object before playing.
+	/// </summary>
+	public enum EnableCondition
+	{
+		DoNothing = 0,
+		EnableThenPlay = 1,
+	}
+}

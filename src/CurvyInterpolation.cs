@@ -1,0 +1,7 @@
+/// <summary>
+/// Interpolation methods between spline control points.
+/// </summary>
+public enum CurvyInterpolation
+{
+	Linear, CatmulRom, TCB, Bezier
+}

@@ -1,0 +1,7 @@
+/// <summary>
+/// How orientation is computed along the spline.
+/// </summary>
+public enum CurvyOrientation
+{
+	None, Tangent, ControlPoints
+}

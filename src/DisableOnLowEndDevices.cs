@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public class DisableOnLowEndDevices : MonoBehaviour {
+	
+	void Awake () {
+		if (NguiLoading.IsOldDevice())
+			gameObject.SetActive(false);
+	}
+}

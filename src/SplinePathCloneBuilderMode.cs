@@ -1,0 +1,8 @@
+/// <summary>
+/// Whether clones are built per item or as a group.
+/// </summary>
+public enum SplinePathCloneBuilderMode
+{
+    CloneIndividual,
+    CloneGroup,
+}
