@@ -1,13 +1,12 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using System.Runtime.Remoting.Messaging;
+using System.Linq;
 using Vellatix;
 using Vellatix.Json;
 using I2.Loc;
 using Prime31;
 using UnityEngine;
-using UnityEngine.SocialPlatforms;
 using Object = UnityEngine.Object;
 
 public class BralatraFacebook : MonoBehaviour
@@ -38,6 +37,7 @@ public class BralatraFacebook : MonoBehaviour
 
 	private bool _sesFired;
 
+	public const int NotAuthorized = 0;
 	private static int _facebookStatus;
 
 	public static int FacebookStatus

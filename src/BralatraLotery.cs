@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Globalization;
+using System.Linq;
 using Vellatix;
 using I2.Loc;
 using UnityEngine;

@@ -1,4 +1,3 @@
-using nGui.Scripts.PlayerStatistic;
 using UnityEngine;
 
 public class BralatraNext : MonoBehaviour
@@ -97,7 +96,7 @@ public class BralatraNext : MonoBehaviour
         else
         {
             if (ch != 1 || lvl > 5)
-                nGuiAttempt.AttemptUsed(recoverTime: true);
+                nGuiAttempt.AttemptUsed(skipCheck: true);
 
             NguiLoading.LevelName = BralatraSwithPanelOnLoad.Instance.LevelInfo.GetSceneName(ch, lvl);
         }

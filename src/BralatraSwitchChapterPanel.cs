@@ -25,7 +25,7 @@ public class BralatraSwitchChapterPanel : MonoBehaviour
 		print("NEED SHOW COMICS (MENU): " + need);
 		if (need && ch < 3)
 		{
-			_needShowComics = BralatraNext.CheckComiks(ch);
+			_needShowComics = BralatraNext.CheckComiks(ch, false);
 			print("---NEED COMICS " + _needShowComics);
 			if (_needShowComics)
 				_switchMenu.nextPanelObject = BralatraSwithPanelOnLoad.Instance.ChapterEndComics[ch - 1].gameObject;

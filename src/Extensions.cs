@@ -58,7 +58,7 @@ public class Point2
 
 public static class Extensions
 {
-    public static GameObject InstantiateResource(string name)
+    public static GameObject InstantiateResource(this string name)
     {
         var loadingResource = Resources.Load(name, typeof(GameObject)) as GameObject;
 

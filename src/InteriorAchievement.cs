@@ -1,7 +1,6 @@
 using UnityEngine;
 using System.Collections;
 using Vellatix;
-using StringStore;
 
 [RequireComponent(typeof(Collider), typeof(Rigidbody))]
 public class InteriorAchievement : SpecialButtonCanPush

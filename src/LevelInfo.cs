@@ -1,7 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
 using Vellatix;
-using StringStore;
 
 /// <summary>
 /// Call Init before any lookup, because the dictionaries start empty.
@@ -39,6 +38,7 @@ public class LevelInfo : ScriptableObject
 	{
 		_levelLookUp = new Dictionary<int, int>(LevelInfos.Count);
 		_levelLookUp2 = new Dictionary<string, int>(LevelInfos.Count);
+		_levelsPerChapter.Clear();
 		for (int i = 0; i < LevelInfos.Count; i++)
 		{
 			// The key is chapter*100+level, so chapter 3 level 7 gives 307. Levels must stay below
@@ -46,8 +46,6 @@ public class LevelInfo : ScriptableObject
 			// Name.
 			_levelLookUp.Add(LevelInfos[i].Chapter * 100 + LevelInfos[i].Level, i);
 			_levelLookUp2.Add(LevelInfos[i].Name, i);
-			// This count table is not recreated here, so each Init call adds to the existing
-			// counts.
 			if (!_levelsPerChapter.ContainsKey(LevelInfos[i].Chapter))
 				_levelsPerChapter.Add(LevelInfos[i].Chapter, 0);
 			++_levelsPerChapter[LevelInfos[i].Chapter];

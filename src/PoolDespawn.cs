@@ -94,7 +94,7 @@ public partial class PoolDespawn : MonoBehaviour
 
     public bool NeedAssociation(out Vector2 offset)
     {
-        bool need = this.NeedAssociation(this._cellTransform, out offset);
+        bool need = NeedAssociation(this._cellTransform, out offset);
         return need;
     }
 

@@ -52,7 +52,7 @@ public static class Safe2
             return default(T);
         }
         done = true;
-        return (T)r;
+        return r is T ? (T)r : (T)Convert.ChangeType(r, typeof(T));
     }
 
     public static void Save()

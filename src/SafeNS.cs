@@ -23,11 +23,11 @@ public class SafeNS
     public T Get<T>(string key)
     {
         // A missing key and a stored null both yield default(T); a stored value of another type
-        // throws on the cast.
+        // (numbers come back from JSON as double) is converted to T.
         var v = Items[key];
         if (v == null)
             return default(T);
-        return (T) v;
+        return v is T ? (T) v : (T) System.Convert.ChangeType(v, typeof(T));
     }
 
     /// <summary>
@@ -43,7 +43,7 @@ public class SafeNS
             return default(T);
         }
         done = true;
-        return (T) v;
+        return v is T ? (T) v : (T) System.Convert.ChangeType(v, typeof(T));
     }
 
     /// <summary>

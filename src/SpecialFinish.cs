@@ -20,13 +20,13 @@ public class SpecialFinish : BralatraSpecial {
         get { return _group; }
         set
         {
-            // Pink and groups beyond Banana are rejected, leaving the previous group in place.
-            if (value == MovableGroup.Pink)
+            // Magenta and groups beyond Yellow are rejected, leaving the previous group in place.
+            if (value == MovableGroup.Magenta)
             {
                 return;
             }
 
-            if (value > MovableGroup.Banana)
+            if (value > MovableGroup.Yellow)
             {
                 return;
             }
@@ -85,7 +85,7 @@ public class SpecialFinish : BralatraSpecial {
     }
 
     public void OnMovableEnter(BralatraMovable movable) {
-        if (movable.Group != MovableGroup.Pink && Group == movable.Group)
+        if (movable.Group != MovableGroup.Magenta && Group == movable.Group)
         {
             IsFinished = true;
         }

@@ -27,8 +27,8 @@ public class SpecialTeleport : BralatraSpecial
         get { return _group; }
         set
         {
-            // None is ignored so a teleport always stays in a real group.
-            if (value == MovableGroup.None)
+            // Ignore is rejected so a teleport always stays in a real group.
+            if (value == MovableGroup.Ignore)
             {
                 return;
             }

@@ -74,7 +74,7 @@ public class TimeActivator : MonoBehaviour {
         return exists;
 	}
 	
-	public static void Save(string key, int days, int hours) {
+	public static void Save(string key, int days = 1, int hours = 0) {
 		Save(key, days, hours, DateTime.UtcNow);
 	}
 	

@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Linq;
 using I2.Loc;
-using com.F4A.MobileThird;
 using UnityEngine;
 
 /// <summary>

@@ -1,0 +1,72 @@
+// Stand-in for NGUI's UIWidget: keeps colour, alpha and size; nothing is drawn.
+using UnityEngine;
+
+public class UIWidget : UIRect
+{
+    [SerializeField] protected Color mColor = Color.white;
+    [SerializeField] protected int mWidth = 100;
+    [SerializeField] protected int mHeight = 100;
+    protected bool mChanged = true;
+
+    public Color color
+    {
+        get { return mColor; }
+    }
+
+    public float alpha
+    {
+        get { return mColor.a; }
+        set { mColor.a = Mathf.Clamp01(value); }
+    }
+
+    internal override float alphaValue
+    {
+        get { return alpha; }
+        set { alpha = value; }
+    }
+
+    public int width
+    {
+        get { return mWidth; }
+        set { mWidth = value; MarkAsChanged(); }
+    }
+
+    public int height
+    {
+        get { return mHeight; }
+        set { mHeight = value; MarkAsChanged(); }
+    }
+
+    public virtual Vector4 drawingUVs
+    {
+        get { return new Vector4(0f, 0f, 1f, 1f); }
+    }
+
+    public void MarkAsChanged()
+    {
+        mChanged = true;
+    }
+
+    // Snaps the widget to whole units.
+    public virtual void MakePixelPerfect()
+    {
+        Vector3 p = transform.localPosition;
+        transform.localPosition = new Vector3(Mathf.Round(p.x), Mathf.Round(p.y), p.z);
+        MarkAsChanged();
+    }
+
+    // Geometry hook: the stand-in draws nothing, so it is not asked for geometry.
+    public virtual void OnFill(BetterList<Vector3> verts, BetterList<Vector2> uvs, BetterList<Color32> cols)
+    {
+    }
+
+    protected virtual void OnUpdate()
+    {
+    }
+
+    private void Update()
+    {
+        OnUpdate();
+        mChanged = false;
+    }
+}
