@@ -28,7 +28,9 @@ namespace UnityEngine
 
         static Dictionary<long, Collider[]> _touching = new Dictionary<long, Collider[]>();
 
+#pragma warning disable CA2255
         [ModuleInitializer]
+#pragma warning restore CA2255
         internal static void Init()
         {
             Host.PhysicsStep = Simulate;
