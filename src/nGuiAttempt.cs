@@ -146,11 +146,6 @@ public class nGuiAttempt : MonoBehaviour {
             return;
         }
 
-        // The attempts notification is scheduled only when the last attempt is used.
-        if (starsCount == 0) {
-            SetNotification();
-        }
-
         nsSafe.Set<int>("attempts", starsCount);
         var timesList = nsSafe.Get<string>("attempts_list", out exists);
         List<System.DateTime> timesList1;
@@ -170,6 +165,12 @@ public class nGuiAttempt : MonoBehaviour {
 
         nsSafe.Set<string>("attempts_list", timesList2);
         SafeNS.Save();
+
+        // The attempts notification is scheduled only when the last attempt is used, once its
+        // restore is queued.
+        if (starsCount == 0) {
+            SetNotification();
+        }
     }
 
     /// <summary>
