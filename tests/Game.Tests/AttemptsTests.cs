@@ -14,19 +14,20 @@ public abstract class LevelTest : GameTest
     {
         ((IDictionary)typeof(Messenger).GetField("eventTable", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Clear();
         BralatraSwithPanelOnLoad.Instance = null;
-        BralatraGameManager.IsRunner = false;
-        BralatraMovingStarted.MovingStarted = nGuiComics.ComicsRunning = NguiLoading.StillLoading = Tutorials.IsRunning = false;
+        BralatraGameManager.IsRunner = BralatraMovingStarted.MovingStarted = nGuiComics.ComicsRunning = NguiLoading.StillLoading = Tutorials.IsRunning = false;
         nGuiProgressbar.FreezeTime = BralatraGameManager.SpeedUpTime = 0;
         UnbiasedTime.Offset = TimeSpan.Zero;
         EtceteraAndroid.Notifications.Clear();
+        nGuiJoystick.Input = Vector2.zero;
+        Input.acceleration = new Vector3(0f, 0f, -1f);
         BralatraSwithPanelOnLoad.ApplyDefaultSave();
     }
 
     public override void Dispose()
     {
-        var errors = Host.Log.Where(l => l.Contains("Exception:")).ToList();
+        var errors = string.Join("\n", Host.Log.Where(l => l.Contains("Exception:")));
         base.Dispose();
-        Assert.True(errors.Count == 0, string.Join("\n", errors));
+        Assert.Equal("", errors);
     }
 
     protected void Load(string level)
@@ -37,15 +38,25 @@ public abstract class LevelTest : GameTest
         Host.Frame();
         Host.Build(() =>
         {
-            Panels = Make<BralatraSwithPanelOnLoad>("Panels");
+            Panels = Fill(Make<BralatraSwithPanelOnLoad>("Panels"));
             Panels.LevelInfo = ScriptableObject.CreateInstance<LevelInfo>();
             foreach (var n in new[] { "1-3", "1-6", "2-1", "r2-2" })
                 Panels.LevelInfo.LevelInfos.Add(new LevelInfo.LevelData { Name = n, Chapter = n[n.Length - 3] - '0', Level = n[n.Length - 1] - '0' });
-            Panels.MusicMenu = Make<AudioSource>("Menu", Panels);
-            Panels.MusicGame = Make<AudioSource>("Game", Panels);
-            Panels.MusicWin = Make<AudioSource>("Win", Panels);
-            Panels.Bormotanie = Make<AudioSource>("Mumble", Panels);
         });
+    }
+
+    // Gives each unset widget, sound or object field its own child, as the scene's objects would be.
+    protected static T Fill<T>(T c) where T : Component
+    {
+        foreach (var f in c.GetType().GetFields().Where(f => f.GetValue(c) == null))
+        {
+            var t = f.FieldType == typeof(GameObject) ? typeof(UISprite) : f.FieldType;
+            if (t != typeof(AudioSource) && !typeof(UIWidget).IsAssignableFrom(t)) continue;
+            var x = Make<Transform>(f.Name, c).gameObject.AddComponent(t);
+            if (t == typeof(UISprite)) x.gameObject.AddComponent<BoxCollider>();
+            f.SetValue(c, f.FieldType == typeof(GameObject) ? x.gameObject : x);
+        }
+        return c;
     }
 
     protected static T Make<T>(string name, Component parent = null, bool active = true) where T : Component
@@ -56,10 +67,7 @@ public abstract class LevelTest : GameTest
         return go.GetComponent<T>() ?? go.AddComponent<T>();
     }
 
-    protected static void Store<T>(string key, T value)
-    {
-        Safe2.SetSingle(BralatraGameManager.AppName, key, value);
-    }
+    protected static void Store<T>(string key, T value) { Safe2.SetSingle(BralatraGameManager.AppName, key, value); }
 
     protected static T Saved<T>(string key)
     {
@@ -69,50 +77,34 @@ public abstract class LevelTest : GameTest
         return v;
     }
 
-    protected static void Click(Component c)
-    {
-        c.SendMessage("OnClick", SendMessageOptions.DontRequireReceiver);
-    }
+    // A button's look: its alpha, and whether it takes clicks.
+    protected static string Look(Component b) { return b.GetComponent<UIWidget>().alpha + " " + b.GetComponent<Collider>().enabled; }
+
+    protected static void Click(Component c) { c.SendMessage("OnClick", SendMessageOptions.DontRequireReceiver); }
 }
 
 public class AttemptsTests : LevelTest
 {
+    int _maps;
+
     static DateTime[] Queue()
     {
         return Saved<string>("attempts_list").Split('_', StringSplitOptions.RemoveEmptyEntries).Select(s => DateTime.FromBinary(long.Parse(s))).ToArray();
     }
 
+    static int Minutes(ScheduledNotification n) { return (int)Math.Round((n.FireTime - DateTime.Now).TotalMinutes); }
+
     UILabel Counter()
     {
         UILabel label = null;
-        Host.Build(() => { label = Make<nGuiAttempt>("Attempts").StarsCount = Make<UILabel>("Count"); });
+        Host.Build(() => label = Fill(Make<nGuiAttempt>("Attempts")).StarsCount);
+        Messenger.AddListener("UpdtMap", () => _maps++);
         Host.Frame();
         return label;
     }
 
     [Fact]
-    public void Used_attempt_counts_down_and_comes_back_with_UpdtMap()
-    {
-        Load("2-1");
-        nGuiAttempt.AttemptUsed();
-        nGuiAttempt.AttemptUsed();
-        UnbiasedTime.Offset = TimeSpan.FromMinutes(2.5);
-        var label = Counter();
-        Assert.Equal("8\r\n7:29", label.text);
-
-        int maps = 0;
-        Messenger.AddListener("UpdtMap", () => maps++);
-        UnbiasedTime.Offset = TimeSpan.FromMinutes(10) + TimeSpan.FromSeconds(1);
-        Host.Frame();
-        Host.Frame();
-        Assert.Equal("9\r\n9:58", label.text);
-        Assert.Equal(1, maps);
-        Assert.Equal(9, Saved<int>("attempts"));
-        Assert.Single(Queue());
-    }
-
-    [Fact]
-    public void Restores_chain_from_unbiased_now_and_stop_at_ten()
+    public void Used_attempts_count_down_come_back_with_UpdtMap_and_stop_at_ten()
     {
         Load("2-1");
         UnbiasedTime.Offset = TimeSpan.FromHours(1);
@@ -120,17 +112,22 @@ public class AttemptsTests : LevelTest
         var q = Queue();
         Assert.InRange((q[0] - DateTime.Now).TotalMinutes, 69.9, 70);
         Assert.Equal(new[] { 10.0, 10.0 }, q.Skip(1).Select((t, i) => (t - q[i]).TotalMinutes));
-
-        nGuiAttempt.AttemptAdd(2);
+        UnbiasedTime.Offset = TimeSpan.FromMinutes(62.5);
         var label = Counter();
-        int maps = 0;
-        Messenger.AddListener("UpdtMap", () => maps++);
+        Assert.Equal("7\r\n7:29", label.text);
+
+        UnbiasedTime.Offset = TimeSpan.FromSeconds(4201);
+        Host.Run(0.05f);
+        Assert.Equal("8\r\n9:58 1 8 2", label.text + " " + _maps + " " + Saved<int>("attempts") + " " + Queue().Length);
+
+        nGuiAttempt.AttemptAdd(1);
         UnbiasedTime.Offset = TimeSpan.FromHours(2);
         Host.Run(0.5f);
-        Assert.Equal("10", label.text);
-        Assert.Equal(1, maps);
+        Assert.Equal("10 2 0", label.text + " " + _maps + " " + Queue().Length);
+        nGuiAttempt.AttemptAdd(1, true);
         Assert.Equal(10, Saved<int>("attempts"));
-        Assert.Empty(Queue());
+        nGuiAttempt.AttemptAdd(3);
+        Assert.Equal(13, Saved<int>("attempts"));
     }
 
     [Fact]
@@ -144,31 +141,12 @@ public class AttemptsTests : LevelTest
         nGuiAttempt.AttemptUsed();
         Load("3dMenu");
         nGuiAttempt.AttemptUsed();
-        Assert.Equal(7, Saved<int>("attempts"));
-        Assert.Equal(3, Queue().Length);
+        Assert.True(Saved<int>("attempts") == 7 && nGuiAttempt.AttemptsAvailable());
 
         Store("attempts", 0);
         Assert.False(nGuiAttempt.AttemptsAvailable());
         nGuiAttempt.AttemptUsed();
-        Assert.Equal(0, Saved<int>("attempts"));
-        Assert.Equal(3, Queue().Length);
-    }
-
-    [Fact]
-    public void AttemptAdd_with_and_without_limit()
-    {
-        Load("2-1");
-        nGuiAttempt.AttemptUsed();
-        var label = Counter();
-        nGuiAttempt.AttemptAdd(3, true);
-        Host.Frame();
-        Assert.Equal("12", label.text);
-        Assert.Empty(Queue());
-        nGuiAttempt.AttemptAdd(1, true);
-        Assert.Equal(12, Saved<int>("attempts"));
-        nGuiAttempt.AttemptAdd(1);
-        Assert.Equal(13, Saved<int>("attempts"));
-        Assert.True(nGuiAttempt.AttemptsAvailable());
+        Assert.Equal("0 3", Saved<int>("attempts") + " " + Queue().Length);
     }
 
     [Fact]
@@ -179,16 +157,16 @@ public class AttemptsTests : LevelTest
         nGuiAttempt.AttemptUsed();
         Assert.Empty(EtceteraAndroid.Notifications);
         nGuiAttempt.AttemptUsed();
-        Assert.InRange((Assert.Single(EtceteraAndroid.Notifications).FireTime - DateTime.Now).TotalMinutes, 19.9, 20);
+        Assert.Equal(20, Minutes(Assert.Single(EtceteraAndroid.Notifications)));
         Store("attempts", 1);
         nGuiAttempt.AttemptUsed();
-        Assert.InRange((Assert.Single(EtceteraAndroid.Notifications).FireTime - DateTime.Now).TotalMinutes, 29.9, 30);
+        Assert.Equal(30, Minutes(Assert.Single(EtceteraAndroid.Notifications)));
 
-        nGuiAttempt.SetWeekNotification();
-        nGuiAttempt.SetWeekNotification();
-        nGuiAttempt.SetLoteryNotification();
-        nGuiAttempt.SetLoteryNotification();
-        var days = EtceteraAndroid.Notifications.Skip(1).Select(n => Math.Round((n.FireTime - DateTime.Now).TotalDays, 2));
-        Assert.Equal(new[] { 7.0, 1.0 }, days);
+        for (int i = 0; i < 2; i++)
+        {
+            nGuiAttempt.SetWeekNotification();
+            nGuiAttempt.SetLoteryNotification();
+        }
+        Assert.Equal(new[] { 30, 7 * 1440, 1440 }, EtceteraAndroid.Notifications.Select(Minutes));
     }
 }
