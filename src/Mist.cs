@@ -66,7 +66,8 @@ public class Mist : MonoBehaviour
             // chapter 3 locked gives 1.
             return i - 2;
         }
-        return 0;
+        // All chapters open: the furthest mist position.
+        return PositionsPerChapter.Length - 1;
     }
 
     /// <summary>
