@@ -235,9 +235,10 @@ public sealed class GameServerHost : IDisposable
             foreach (var part in body.Split(boundary))
             {
                 var split = part.IndexOf("\r\n\r\n");
-                var nameAt = part.IndexOf("name=\"");
+                // The field name comes quoted or bare: name="x" or name=x.
+                var nameAt = part.IndexOf(" name=");
                 if (split < 0 || nameAt < 0 || nameAt > split) continue;
-                var name = part.Substring(nameAt + 6, part.IndexOf('"', nameAt + 6) - nameAt - 6);
+                var name = part.Substring(nameAt + 6).Split(';', '\r')[0].Trim('"');
                 var value = part.Substring(split + 4);
                 form[name] = value.EndsWith("\r\n") ? value.Substring(0, value.Length - 2) : value;
             }
