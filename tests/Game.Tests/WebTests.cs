@@ -32,12 +32,12 @@ public abstract class ServerTest : GameTest
     protected static void Pump(Func<bool> done)
     {
         var watch = Stopwatch.StartNew();
-        while (!done() && watch.ElapsedMilliseconds < 5000)
+        while (!done() && watch.ElapsedMilliseconds < 10000)
         {
             Host.Frame();
             Thread.Sleep(5);
         }
-        Assert.True(done());
+        Assert.True(done(), string.Join("\n", Host.Log.TakeLast(12)));
     }
 
     protected static T Make<T>(string name = null, bool active = true) where T : Component

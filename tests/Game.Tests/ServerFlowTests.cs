@@ -1,0 +1,222 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using UnityEngine;
+using Xunit;
+using Object = UnityEngine.Object;
+
+public class ServerFlowTests : ServerTest
+{
+    static readonly SafeNS Ns = new SafeNS(BralatraGameManager.AppName);
+    readonly Texture2D _meFace = new Texture2D(1, 1), _f1Face = new Texture2D(1, 1);
+    BralatraSwithPanelOnLoad _panels;
+
+    public ServerFlowTests()
+    {
+        BralatraSwithPanelOnLoad.Instance = null;
+        BralatraGameManager.IsFinished = false;
+    }
+
+    static Lot LotOf(Bonus.BonusType type)
+    {
+        var lot = Make<Lot>(null, false);
+        lot.BoosterType = type;
+        lot.ChanceMax = 100;
+        return lot;
+    }
+
+    static LevelInfo Levels()
+    {
+        var info = ScriptableObject.CreateInstance<LevelInfo>();
+        info.LevelInfos.Add(new LevelInfo.LevelData { Name = "1-2", Chapter = 1, Level = 2 });
+        info.Init();
+        return info;
+    }
+
+    static ScoreItem[] Scores(string level, params string[] ids)
+    {
+        ScoreItem[] items = null;
+        Server.Scores(level, ids, s => items = s.ToArray());
+        Pump(() => items != null);
+        return items;
+    }
+
+    static void Report(string id, int score)
+    {
+        bool? done = null;
+        Server.ScoreReport(id, id, 1, 2, score, b => done = b);
+        Pump(() => done == true);
+    }
+
+    // The player opens the menu with a valid Facebook session; the game logs in to its server.
+    BralatraFacebook LogIn()
+    {
+        Facebook.StandIn.Me = new FacebookUser { Id = "me", Name = "Ann", Birthday = new DateTime(2000, 1, 2), Avatar = _meFace };
+        Facebook.StandIn.Friends.Clear();
+        Facebook.StandIn.Friends.Add(new FacebookUser { Id = "f1", Name = "Bo", Installed = true, Avatar = _f1Face });
+        Facebook.StandIn.Friends.Add(new FacebookUser { Id = "f2", Name = "Cy", Installed = true });
+        Facebook.StandIn.Friends.Add(new FacebookUser { Id = "f3", Name = "Di" });
+        Facebook.StandIn.SessionValid = true;
+        _panels = Make<BralatraSwithPanelOnLoad>(null, false);
+        Object.DontDestroyOnLoad(_panels.gameObject);
+        Fill(_panels, "ConnectToFB");
+        _panels.LevelInfo = Levels();
+        BralatraSwithPanelOnLoad.Instance = _panels;
+        BralatraFacebook fb = null;
+        Host.Scenes["menu"] = () => Host.Build(() => fb = Fill(Make<BralatraFacebook>(), "Button"));
+        Application.LoadLevel("menu");
+        Pump(() => Host.Log.Any(l => l.Contains("Login score send: True")) && Host.Log.Any(l => l.Contains("consecutive days"))
+            && BralatraFacebook.Friends.ContainsKey("f1") && BralatraFacebook.Friends["f1"].Avatar == _f1Face);
+        return fb;
+    }
+
+    [Fact]
+    public void Facebook_login_logs_in_to_the_server_and_sends_all_saved_high_scores_at_once()
+    {
+        Ns.Set("lvl_1-2_hs", 500.0);
+        Ns.Set("lvl_3-4_hs", 700);
+        SafeNS.Save();
+
+        var fb = LogIn();
+
+        Assert.True(BralatraFacebook.LoggedIn);
+        Assert.Equal("me", BralatraFacebook.Id);
+        Assert.False(fb.Button.activeSelf || _panels.ConnectToFB.gameObject.activeSelf);
+        Assert.Contains("Logged in 1 consecutive days", Host.Log);
+        Assert.Equal(500, Scores("1-2", "me").Single().score);
+        Assert.Equal(700, Scores("3-4", "me").Single().score);
+        Assert.Equal(new[] { "f1", "f2" }, BralatraFacebook.Friends.Keys.OrderBy(k => k));
+    }
+
+    [Fact]
+    public void Login_streak_shows_stay_tuned_on_days_3_5_7_10_once_each_granting_one_booster()
+    {
+        var fb = Make<BralatraFacebook>();
+        fb.StayTuned = Fill(Make<nGuiStayTuned>(null, false), "Description TapLabel");
+        fb.StayTuned.Lotery = Make<BralatraLotery>(null, false);
+        fb.StayTuned.Lotery.Lot = new[] { LotOf(Bonus.BonusType.SpeedUp) };
+        var shown = new List<int>();
+        for (int day = 0; day < 11; day++)
+        {
+            var now = Day0.AddDays(day);
+            Srv.Clock = () => now;
+            for (int again = 0; again < 2; again++)
+            {
+                var done = false;
+                Server.Login("me", h => { fb.SendMessage("LoggedInToServer", h); done = true; });
+                Pump(() => done);
+                if (fb.StayTuned.gameObject.activeSelf)
+                {
+                    shown.Add(fb.StayTuned.Days);
+                    Assert.Contains(fb.StayTuned.Days.ToString(), fb.StayTuned.Description.text);
+                    fb.StayTuned.SendMessage("Close");
+                }
+            }
+        }
+        Assert.Equal(new[] { 3, 5, 7, 10 }, shown);
+        bool found;
+        Assert.Equal(4, Ns.Get("SpeedUp", out found));
+    }
+
+    BralatraSwithPanelOnLoad LoadMenu()
+    {
+        typeof(BralatraSwithPanelOnLoad).GetField("_firstLaunch", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, true);
+        BralatraSwithPanelOnLoad menu = null;
+        Host.Scenes["menu"] = () => { };
+        Application.LoadLevel("menu");
+        Host.Frame();
+        Host.Build(() =>
+        {
+            menu = Fill(Make<BralatraSwithPanelOnLoad>(), "Lotery MainMenu MusicMenu MusicGame MusicWin");
+            menu.LevelInfo = Levels();
+            menu.Lotery.gameObject.SetActive(false);
+            var lottery = Fill(menu.Lotery.gameObject.AddComponent<BralatraLotery>(), "Wait Error Later Lots");
+            lottery.Cases = new[] { Make<UIWidget>().transform, Make<UIWidget>().transform, Make<UIWidget>().transform };
+            lottery.Colliders = new Collider[] { Make<BoxCollider>() };
+            lottery.ColliderBack = Make<BoxCollider>();
+            lottery.Lots.SetActive(false);
+        });
+        return menu;
+    }
+
+    [Fact]
+    public void Server_time_opens_the_lottery_on_the_menu_and_a_draw_locks_it_for_a_server_day()
+    {
+        TimeActivator.Save("lotery", 0, 1, Day0);
+        var menu = LoadMenu();
+        Pump(() => Host.Log.Any(l => l.Contains("Internet time is")));
+        Assert.False(menu.Lotery.gameObject.activeSelf);
+
+        Object.Destroy(menu.gameObject);
+        Srv.Clock = () => Day0.AddHours(2);
+        menu = LoadMenu();
+        var lottery = menu.Lotery.GetComponent<BralatraLotery>();
+        Pump(() => Host.Log.Count(l => l.Contains("Internet time is")) == 3);
+        Assert.True(lottery.Lots.activeSelf);
+        Assert.False(menu.MainMenu.gameObject.activeSelf);
+        Assert.Same(menu.MainMenu, lottery.LastPanel);
+        Assert.True(lottery.Colliders[0].enabled);
+
+        Pump(() => lottery.Wait.alpha == 0);
+        lottery.SendMessage("Chose1");
+        Assert.False(TimeActivator.IsTimeExpired("lotery", Day0.AddHours(25)));
+        Assert.True(TimeActivator.IsTimeExpired("lotery", Day0.AddHours(26)));
+    }
+
+    [Fact]
+    public void Finishing_a_level_while_logged_in_reports_its_score()
+    {
+        LogIn();
+        Host.Scenes["1-2"] = () => Host.Build(() =>
+        {
+            var root = Make<BralatraRoot>();
+            root.CurrentScore = 900;
+            root.MaxScore = 1000;
+            Fill(Make<FinishController>(), "Star1 Star2 Star3 Bear1 Bear2 Bear3 NewHS ParticlesStar1 ParticlesStar2 ParticlesStar3 WinSplashes ScoreLabel AudioStars AudioHiScore");
+        });
+        Application.LoadLevel("1-2");
+        Pump(() => Host.Log.Contains("Score posted: True"));
+        Assert.Equal(900, Scores("1-2", "me").Single().score);
+    }
+
+    static T Under<T>(Transform parent, string name, params Type[] more) where T : Component
+    {
+        var go = new GameObject(name, more);
+        go.transform.parent = parent;
+        return go.AddComponent<T>();
+    }
+
+    nGuiPrePlay PrePlay()
+    {
+        var pre = Fill(Make<nGuiPrePlay>(null, false), "ErrorWidget ErrorNoWiFi ErrorNotAuthorized WaitWidget");
+        pre.Grid = Under<UIGrid>(Make<UIScrollView>().transform, "Grid");
+        var item = Under<UIWidget>(pre.Grid.transform, "Item").transform;
+        pre.ItemGameObject = item.gameObject;
+        pre.NameLabel = Under<UILabel>(item, "Name");
+        pre.ScoreLabel = Under<UILabel>(item, "Score");
+        Under<AvatarLoader>(new GameObject("frame").transform, "Avatar", typeof(UITexture)).transform.parent.parent = item;
+        pre.Gift = Under<nGuiGiftAttempt>(item, "Gift", typeof(UISprite), typeof(BoxCollider));
+        pre.ChapterN = 1;
+        pre.LevelN = 2;
+        return pre;
+    }
+
+    [Fact]
+    public void PrePlay_lists_friends_with_scores_and_the_best_of_my_scores_highest_first()
+    {
+        Ns.Set("lvl_1-2_hs", 500.0);
+        SafeNS.Save();
+        Report("f1", 800);
+        Report("me", 600);
+        LogIn();
+        var pre = PrePlay();
+        pre.gameObject.SetActive(true);
+        Pump(() => pre.WaitWidget.alpha == 0);
+
+        var rows = pre.Grid.transform.Cast<Transform>().Where(t => t.gameObject.activeSelf).OrderBy(t => t.name).ToArray();
+        Assert.Equal(new[] { "Bo 800 f1", "Me 600 -1" }, rows.Select(r =>
+            r.Find("Name").GetComponent<UILabel>().text + " " + r.Find("Score").GetComponent<UILabel>().text + " " + r.GetComponentInChildren<nGuiGiftAttempt>().FriendId));
+        Assert.Equal(new[] { _f1Face, _meFace }, rows.Select(r => r.GetComponentInChildren<UITexture>().mainTexture));
+    }
+}
