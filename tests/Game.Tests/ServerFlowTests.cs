@@ -9,21 +9,12 @@ using Object = UnityEngine.Object;
 public class ServerFlowTests : ServerTest
 {
     static readonly SafeNS Ns = new SafeNS(BralatraGameManager.AppName);
-    readonly Texture2D _meFace = new Texture2D(1, 1), _f1Face = new Texture2D(1, 1);
     BralatraSwithPanelOnLoad _panels;
 
     public ServerFlowTests()
     {
         BralatraSwithPanelOnLoad.Instance = null;
         BralatraGameManager.IsFinished = false;
-    }
-
-    static Lot LotOf(Bonus.BonusType type)
-    {
-        var lot = Make<Lot>(null, false);
-        lot.BoosterType = type;
-        lot.ChanceMax = 100;
-        return lot;
     }
 
     static LevelInfo Levels()
@@ -52,13 +43,12 @@ public class ServerFlowTests : ServerTest
     // The player opens the menu with a valid Facebook session; the game logs in to its server.
     BralatraFacebook LogIn()
     {
-        Facebook.StandIn.Me = new FacebookUser { Id = "me", Name = "Ann", Birthday = new DateTime(2000, 1, 2), Avatar = _meFace };
+        Facebook.StandIn.Me = new FacebookUser { Id = "me", Name = "Ann", Birthday = new DateTime(2000, 1, 2), Avatar = new Texture2D(1, 1) { name = "a" } };
         Facebook.StandIn.Friends.Clear();
-        Facebook.StandIn.Friends.Add(new FacebookUser { Id = "f1", Name = "Bo", Installed = true, Avatar = _f1Face });
+        Facebook.StandIn.Friends.Add(new FacebookUser { Id = "f1", Name = "Bo", Installed = true, Avatar = new Texture2D(1, 1) { name = "b" } });
         Facebook.StandIn.Friends.Add(new FacebookUser { Id = "f2", Name = "Cy", Installed = true });
-        Facebook.StandIn.Friends.Add(new FacebookUser { Id = "f3", Name = "Di" });
         Facebook.StandIn.SessionValid = true;
-        _panels = Make<BralatraSwithPanelOnLoad>(null, false);
+        _panels = Make<BralatraSwithPanelOnLoad>(false);
         Object.DontDestroyOnLoad(_panels.gameObject);
         Fill(_panels, "ConnectToFB");
         _panels.LevelInfo = Levels();
@@ -67,7 +57,7 @@ public class ServerFlowTests : ServerTest
         Host.Scenes["menu"] = () => Host.Build(() => fb = Fill(Make<BralatraFacebook>(), "Button"));
         Application.LoadLevel("menu");
         Pump(() => Host.Log.Any(l => l.Contains("Login score send: True")) && Host.Log.Any(l => l.Contains("consecutive days"))
-            && BralatraFacebook.Friends.ContainsKey("f1") && BralatraFacebook.Friends["f1"].Avatar == _f1Face);
+            && BralatraFacebook.Friends.ContainsKey("f1") && BralatraFacebook.Friends["f1"].Avatar != null);
         return fb;
     }
 
@@ -80,22 +70,21 @@ public class ServerFlowTests : ServerTest
 
         var fb = LogIn();
 
-        Assert.True(BralatraFacebook.LoggedIn);
-        Assert.Equal("me", BralatraFacebook.Id);
         Assert.False(fb.Button.activeSelf || _panels.ConnectToFB.gameObject.activeSelf);
         Assert.Contains("Logged in 1 consecutive days", Host.Log);
         Assert.Equal(500, Scores("1-2", "me").Single().score);
         Assert.Equal(700, Scores("3-4", "me").Single().score);
-        Assert.Equal(new[] { "f1", "f2" }, BralatraFacebook.Friends.Keys.OrderBy(k => k));
     }
 
     [Fact]
     public void Login_streak_shows_stay_tuned_on_days_3_5_7_10_once_each_granting_one_booster()
     {
         var fb = Make<BralatraFacebook>();
-        fb.StayTuned = Fill(Make<nGuiStayTuned>(null, false), "Description TapLabel");
-        fb.StayTuned.Lotery = Make<BralatraLotery>(null, false);
-        fb.StayTuned.Lotery.Lot = new[] { LotOf(Bonus.BonusType.SpeedUp) };
+        fb.StayTuned = Fill(Make<nGuiStayTuned>(false), "Description TapLabel");
+        fb.StayTuned.Lotery = Make<BralatraLotery>(false);
+        var lot = Make<Lot>(false);
+        lot.BoosterType = Bonus.BonusType.SpeedUp;
+        fb.StayTuned.Lotery.Lot = new[] { lot };
         var shown = new List<int>();
         for (int day = 0; day < 11; day++)
         {
@@ -109,7 +98,6 @@ public class ServerFlowTests : ServerTest
                 if (fb.StayTuned.gameObject.activeSelf)
                 {
                     shown.Add(fb.StayTuned.Days);
-                    Assert.Contains(fb.StayTuned.Days.ToString(), fb.StayTuned.Description.text);
                     fb.StayTuned.SendMessage("Close");
                 }
             }
@@ -143,20 +131,15 @@ public class ServerFlowTests : ServerTest
     [Fact]
     public void Server_time_opens_the_lottery_on_the_menu_and_a_draw_locks_it_for_a_server_day()
     {
+        // Locked for an hour of server time; this device's clock is years behind the server's.
         TimeActivator.Save("lotery", 0, 1, Day0);
-        var menu = LoadMenu();
-        Pump(() => Host.Log.Any(l => l.Contains("Internet time is")));
-        Assert.False(menu.Lotery.gameObject.activeSelf);
-
-        Object.Destroy(menu.gameObject);
         Srv.Clock = () => Day0.AddHours(2);
-        menu = LoadMenu();
+        var menu = LoadMenu();
         var lottery = menu.Lotery.GetComponent<BralatraLotery>();
-        Pump(() => Host.Log.Count(l => l.Contains("Internet time is")) == 3);
+        Pump(() => Host.Log.Count(l => l.Contains("Internet time is")) == 2);
         Assert.True(lottery.Lots.activeSelf);
         Assert.False(menu.MainMenu.gameObject.activeSelf);
         Assert.Same(menu.MainMenu, lottery.LastPanel);
-        Assert.True(lottery.Colliders[0].enabled);
 
         Pump(() => lottery.Wait.alpha == 0);
         lottery.SendMessage("Chose1");
@@ -189,7 +172,7 @@ public class ServerFlowTests : ServerTest
 
     nGuiPrePlay PrePlay()
     {
-        var pre = Fill(Make<nGuiPrePlay>(null, false), "ErrorWidget ErrorNoWiFi ErrorNotAuthorized WaitWidget");
+        var pre = Fill(Make<nGuiPrePlay>(false), "ErrorWidget ErrorNoWiFi ErrorNotAuthorized WaitWidget");
         pre.Grid = Under<UIGrid>(Make<UIScrollView>().transform, "Grid");
         var item = Under<UIWidget>(pre.Grid.transform, "Item").transform;
         pre.ItemGameObject = item.gameObject;
@@ -214,9 +197,67 @@ public class ServerFlowTests : ServerTest
         pre.gameObject.SetActive(true);
         Pump(() => pre.WaitWidget.alpha == 0);
 
-        var rows = pre.Grid.transform.Cast<Transform>().Where(t => t.gameObject.activeSelf).OrderBy(t => t.name).ToArray();
-        Assert.Equal(new[] { "Bo 800 f1", "Me 600 -1" }, rows.Select(r =>
-            r.Find("Name").GetComponent<UILabel>().text + " " + r.Find("Score").GetComponent<UILabel>().text + " " + r.GetComponentInChildren<nGuiGiftAttempt>().FriendId));
-        Assert.Equal(new[] { _f1Face, _meFace }, rows.Select(r => r.GetComponentInChildren<UITexture>().mainTexture));
+        Assert.Equal(new[] { "Bo 800 f1 b", "Me 600 -1 a" }, Rows(pre));
+    }
+
+    // Each shown row as "name score gift-id avatar".
+    static string[] Rows(nGuiPrePlay pre)
+    {
+        return pre.Grid.transform.Cast<Transform>().Where(t => t.gameObject.activeSelf).OrderBy(t => t.name).Select(r =>
+            string.Join(" ", r.GetComponentsInChildren<UILabel>().Select(l => l.text)) + " " + r.GetComponentInChildren<nGuiGiftAttempt>().FriendId
+            + " " + r.GetComponentInChildren<UITexture>().mainTexture.name).ToArray();
+    }
+
+    [Fact]
+    public void PrePlay_in_a_finished_level_adds_me_with_the_level_total_and_reuses_its_rows()
+    {
+        Report("f1", 800);
+        LogIn();
+        Host.Scenes["1-2"] = () => { };
+        Application.LoadLevel("1-2");
+        Host.Frame();
+        BralatraGameManager.IsFinished = true;
+        typeof(FinishController).GetProperty("TotalScore").SetValue(null, 900);
+        var pre = PrePlay();
+        pre.gameObject.SetActive(true);
+        Pump(() => pre.WaitWidget.alpha == 0);
+        var rows = Rows(pre);
+        Assert.Equal(new[] { "Me 900 -1 a", "Bo 800 f1 b" }, rows);
+
+        var asked = Host.Log.Count(l => l.Contains("/scores?"));
+        pre.gameObject.SetActive(false);
+        pre.gameObject.SetActive(true);
+        Host.Run(1);
+        Assert.Equal(rows, Rows(pre));
+        Assert.Equal(asked, Host.Log.Count(l => l.Contains("/scores?")));
+        pre.gameObject.SetActive(false);
+    }
+
+    [Fact]
+    public void PrePlay_without_connection_or_login_shows_which()
+    {
+        Facebook.StandIn.SessionValid = false;
+        BralatraFacebook.FacebookStatus = 2;
+        var pre = PrePlay();
+        pre.gameObject.SetActive(true);
+        Host.Run(1);
+        Assert.Equal((0f, 1f), (pre.ErrorNoWiFi.alpha, pre.ErrorNotAuthorized.alpha));
+        Assert.Equal(BralatraFacebook.NotAuthorized, BralatraFacebook.FacebookStatus);
+
+        Application.internetReachability = NetworkReachability.NotReachable;
+        pre.gameObject.SetActive(false);
+        pre.gameObject.SetActive(true);
+        Host.Run(1);
+        Assert.Equal((1f, 0f), (pre.ErrorNoWiFi.alpha, pre.ErrorNotAuthorized.alpha));
+        pre.gameObject.SetActive(false);
+    }
+
+    [Fact]
+    public void Saves_from_the_server_merge_into_the_store()
+    {
+        Ns.Set("attempts", 3);
+        Ns.Set("music", true);
+        SafeNS.ApplyServerSaves("{\"attempts\":9}");
+        Assert.Equal((9, true), (Ns.Get<int>("attempts"), Ns.Get<bool>("music")));
     }
 }

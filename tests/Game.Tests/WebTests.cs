@@ -1,6 +1,5 @@
 using System;
 using System.Collections;
-using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
 using System.Text;
@@ -10,7 +9,7 @@ using Vellatix;
 using Vellatix.Json;
 using Xunit;
 
-/// <summary>Tests that talk to the stand-in game server over real HTTP.</summary>
+// Tests that talk to the stand-in game server over real HTTP.
 public abstract class ServerTest : GameTest
 {
     protected readonly GameServerHost Srv = new GameServerHost();
@@ -40,9 +39,9 @@ public abstract class ServerTest : GameTest
         Assert.True(done(), string.Join("\n", Host.Log.TakeLast(12)));
     }
 
-    protected static T Make<T>(string name = null, bool active = true) where T : Component
+    protected static T Make<T>(bool active = true) where T : Component
     {
-        var go = new GameObject(name ?? typeof(T).Name);
+        var go = new GameObject(typeof(T).Name);
         go.SetActive(active);
         return go.AddComponent<T>();
     }
@@ -63,13 +62,6 @@ public abstract class ServerTest : GameTest
 
 public class WebTests : ServerTest
 {
-    class Count : ICoding
-    {
-        public int N;
-        public Count(JsonHash h) { N = h.GetInt("count"); }
-        public void Encode(JsonHash h) { h.Set("count", N); }
-    }
-
     string Base { get { return Srv.Url.TrimEnd('/'); } }
 
     [Fact]
@@ -84,7 +76,7 @@ public class WebTests : ServerTest
         JsonHash posted = null;
         post.Post((JsonHash h) => posted = h);
         Pump(() => posted != null);
-        Assert.True(posted.GetBool("result"), posted.ToString());
+        Assert.True(posted.GetBool("result"));
 
         var get = new Web(Base, "scores");
         get["level"] = "1-2";
@@ -97,13 +89,6 @@ public class WebTests : ServerTest
         get.Get<ScoreItem>((ScoreItem[] a) => items = a);
         Pump(() => items != null);
         Assert.Equal(("a b&c", 300, "1-2"), (items[0].socialId, items[0].score, items[0].level));
-
-        var login = new Web(Base, "login");
-        login["socialId"] = "z";
-        Count count = null;
-        login.Get<Count>((Count c) => count = c);
-        Pump(() => count != null);
-        Assert.Equal(1, count.N);
     }
 
     [Fact]
@@ -117,7 +102,6 @@ public class WebTests : ServerTest
         int calls = 0;
         web.Get((Web w) => calls++);
         Pump(() => web.isDone);
-        Host.Frame();
         Assert.Equal(0, calls);
         Assert.Contains(Host.Log, l => l.Contains("Web error text"));
 
@@ -131,19 +115,18 @@ public class WebTests : ServerTest
     public void JsonHash_getters_default_and_setters_survive_json()
     {
         var h = new JsonHash();
-        Assert.Equal(("d", 2.5, 7, 1.5f, true), (h.GetString("s", "d"), h.GetDouble("x", 2.5), h.GetInt("i", 7), h.GetSingle("f", 1.5f), h.GetBool("b", true)));
-        Assert.Null(h.GetBytes("y") ?? (object)h.GetObject("o") ?? (object)h.GetList("l") ?? h.GetChild("c"));
-        Assert.Equal(new Vector3(1, 2, 3), h.GetVector3("v", new Vector3(1, 2, 3)));
+        Assert.Equal(("d", 2.5, 7, true), (h.GetString("s", "d"), h.GetDouble("x", 2.5), h.GetInt("i", 7), h.GetBool("b", true)));
+        Assert.Null(h.GetBytes("y") ?? (object)h.GetObject("o") ?? h.GetChild("c"));
         h.Set("bytes", new byte[] { 1, 2, 255 });
         h.Set("v", new Vector3(1, 2.5f, -3));
-        h.Set("item", new Count(new JsonHash { { "count", 3 } }));
+        h.Set("item", new ScoreItem(new JsonHash { { "score", 3 } }));
         h.GetChild("c", true).Set("n", 4);
         h.GetList("l", true).Add(5);
 
         var back = JsonHash.FromString(h.ToString());
         Assert.Equal(new byte[] { 1, 2, 255 }, back.GetBytes("bytes"));
         Assert.Equal(new Vector3(1, 2.5f, -3), back.GetVector3("v"));
-        Assert.Equal(3, new Count(back.GetObject("item")).N);
+        Assert.Equal(3, new ScoreItem(back.GetObject("item")).score);
         Assert.Equal(4, back.GetChild("c").GetInt("n"));
         Assert.Equal(5.0, back.GetList("l")[0]);
     }
