@@ -198,6 +198,7 @@ public class ServerFlowTests : ServerTest
         Pump(() => pre.WaitWidget.alpha == 0);
 
         Assert.Equal(new[] { "Bo 800 f1 b", "Me 600 -1 a" }, Rows(pre));
+        pre.gameObject.SetActive(false);
     }
 
     // Each shown row as "name score gift-id avatar".
