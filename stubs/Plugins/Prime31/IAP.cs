@@ -1,4 +1,4 @@
-// Stand-in for Prime31's cross-platform IAP combo (IAP, IAPProduct): unpaid by default (no products, purchases fail); a test sets IAP.StandInPays and IAP.StandInProducts.
+// Stand-in for Prime31's cross-platform IAP combo (IAP, IAPProduct): unpaid by default (no product data: null, purchases fail); a test sets IAP.StandInPays and IAP.StandInProducts.
 using System;
 using System.Collections.Generic;
 using Prime31;
@@ -27,7 +27,7 @@ public static class IAP
     {
         StandInRunner.Later(() => completionHandler(StandInPays
             ? StandInProducts.FindAll(p => Array.IndexOf(androidSkus, p.productId) >= 0)
-            : new List<IAPProduct>()));
+            : null));
     }
 
     public static void purchaseConsumableProduct(string productId, Action<bool, string> completionHandler)
