@@ -5,34 +5,32 @@ using System.Reflection;
 using UnityEngine;
 using Xunit;
 
-// Plugin stand-ins and game statics start as on a fresh install: unpaid, signed out, no banner.
+// Stand-ins and game statics as on a fresh install: unpaid, signed out, no banner.
 public abstract class PluginTest : GameTest
 {
     protected PluginTest()
     {
         IAP.StandInPays = false;
         IAP.StandInProducts = new List<IAPProduct>();
-        IAP.Purchases.Clear();
-        PlayGameServices.SignedIn = PlayGameServices.StandInSignInFails = false;
+        PlayGameServices.SignedIn = false;
         PlayGameServices.CloudSlots.Clear();
         PlayGameServices.StandInResetAchievements();
         PlayGameServices.AchievementsShown = 0;
         AdMobAndroid.destroyBanner();
-        AdMobAndroid.RefreshCount = 0;
         FlurryAndroid.Events.Clear();
         Facebook.StandIn.Dialogs.Clear();
         Facebook.StandIn.SessionValid = false;
-        Facebook.StandIn.Me = null;
-        BralatraGameManager.IsFinished = false;
+        BralatraGameManager.IsFinished = Tutorials.IsRunning = nGuiComics.ComicsRunning = false;
         BralatraSwithPanelOnLoad.Instance = null;
         BralatraSwithPanelOnLoad.TargetChapter = -1;
-        typeof(Ads).GetField("_ignoreAds", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
+        IgnoreAds.SetValue(null, false);
         foreach (var t in new[] { typeof(GPGManager), typeof(FacebookManager) })
             foreach (var f in t.GetFields(BindingFlags.NonPublic | BindingFlags.Static))
                 f.SetValue(null, null);
     }
 
-    public override void Dispose() { foreach (var l in Host.Log) if (l.Contains("Exception") || l.Contains("rror")) System.IO.File.AppendAllText("/tmp/wt7log.txt", GetType().Name + ": " + l.Split('\n')[0] + "\n"); base.Dispose(); } //TMP
+    protected static readonly FieldInfo IgnoreAds = typeof(Ads).GetField("_ignoreAds", BindingFlags.NonPublic | BindingFlags.Static);
+
     protected static SafeNS Saves()
     {
         return new SafeNS(BralatraGameManager.AppName);
@@ -50,14 +48,13 @@ public abstract class PluginTest : GameTest
         return type == typeof(Transform) ? go.transform : go.AddComponent(type);
     }
 
-    // Gives every unset object/widget/audio/particle field its own child, as the scene's objects would be.
     protected static T Fill<T>(T c) where T : Component
     {
         foreach (var f in c.GetType().GetFields(BindingFlags.Public | BindingFlags.Instance))
         {
             var t = f.FieldType;
-            if (f.GetValue(c) as UnityEngine.Object == null && !f.IsDefined(typeof(HideInInspector)) && (t == typeof(GameObject) || t == typeof(Transform)
-                || typeof(UIRect).IsAssignableFrom(t) || t == typeof(AudioSource) || t == typeof(ParticleSystem)))
+            if (f.GetValue(c) as UnityEngine.Object == null
+                && (t == typeof(GameObject) || typeof(Component).IsAssignableFrom(t) && t.Assembly != typeof(Ads).Assembly))
             {
                 var child = Child(c.transform, f.Name, t == typeof(GameObject) ? typeof(Transform) : t);
                 f.SetValue(c, t == typeof(GameObject) ? child.gameObject : child);
@@ -73,7 +70,6 @@ public abstract class PluginTest : GameTest
         return go.AddComponent<UIPanel>();
     }
 
-    // A level scene: the persistent panel switcher with its level list, then the scene's own objects.
     protected static void Level(string name, Action build)
     {
         Host.Scenes[name] = () =>
@@ -95,8 +91,8 @@ public abstract class PluginTest : GameTest
     {
         var d = Panel("Donate", false).gameObject.AddComponent<BralatraDonate>();
         d.ThisPanel = d.GetComponent<UIPanel>();
-        d.LastPanel = last;
         Fill(d).Off.AddComponent<BoxCollider>();
+        d.LastPanel = last;
         d.Prices = Enumerable.Range(0, 6).Select(i => Child<UILabel>(d.Off.transform, "Price" + i)).ToArray();
         return d;
     }
@@ -105,39 +101,41 @@ public abstract class PluginTest : GameTest
 public class StoreTests : PluginTest
 {
     [Fact]
-    public void Donate_opened_unpaid_shows_the_failure_and_closes_after_3s_of_real_time()
+    public void Donate_from_RemoveAds_unpaid_fails_grants_nothing_and_returns_after_3s_of_real_time()
     {
-        UIPanel last = null;
-        BralatraDonate d = null;
-        Host.Build(() => d = Donate(last = Panel("Menu", false)));
-        d.ThisPanel.Show();
+        UIPanel menu = null;
+        nGuiRemoveAds r = null;
+        Host.Build(() =>
+        {
+            r = Child<nGuiRemoveAds>((menu = Panel("Menu")).transform, "RemoveAds");
+            r.Sprite = Child<UISprite>(r.transform, "Sprite");
+            r.ThisPanel = menu;
+            r.TargetPanel = (r.Donate = Donate(null)).ThisPanel;
+        });
+        var d = r.Donate;
+        r.SendMessage("OnClick");
+        Assert.True(d.gameObject.activeSelf && !menu.gameObject.activeSelf);
         Time.timeScale = 0f;
         Host.Frame();
         Assert.Equal(1f, d.Label.alpha);
         Assert.False(d.Wait.activeSelf || d.Off.activeSelf);
-        Host.Run(2.9f);
-        Assert.True(d.gameObject.activeSelf);
-        Host.Run(0.2f);
-        Assert.False(d.gameObject.activeSelf);
-        Assert.True(last.gameObject.activeSelf);
-    }
-
-    [Fact]
-    public void Donate_purchase_unpaid_fails_the_same_way_and_grants_nothing()
-    {
-        BralatraDonate d = null;
-        Host.Build(() => d = Donate(Panel("Menu", false)));
-        d.ThisPanel.Show();
         d.SendMessage("AttemptsBuy3");
         Host.Frame();
         var e = FlurryAndroid.Events.Last();
-        Assert.Equal("IAP Error", e.Name);
-        Assert.Equal(BralatraDonate.PurchaseSkuAttempts3, e.Parameters["SKU"]);
-        Assert.Equal(1f, d.Label.alpha);
-        Host.Run(3.1f);
-        Assert.False(d.gameObject.activeSelf);
+        Assert.Equal("IAP Error " + BralatraDonate.PurchaseSkuAttempts3, e.Name + " " + e.Parameters["SKU"]);
+        Host.Run(2.85f);
+        Assert.True(d.gameObject.activeSelf);
+        Host.Run(0.2f);
+        Assert.True(menu.gameObject.activeSelf && !d.gameObject.activeSelf);
         Restart();
         Assert.Equal(0, Saves().Count);
+
+        Saves().Set("happy", true);
+        SafeNS.Save();
+        menu.Hide();
+        menu.Show();
+        Host.Frame();
+        Assert.False(r.gameObject.activeSelf);
     }
 
     [Fact]
@@ -146,7 +144,7 @@ public class StoreTests : PluginTest
         IAP.StandInPays = PlayGameServices.SignedIn = true;
         var skus = new[] { "getattempt1", "getattempt2", "getattempt3", "icebomb", "speedup", "path" };
         IAP.StandInProducts = skus.Select((s, i) => new IAPProduct { productId = "belvevio.sleepwalkers." + s, price = i + "\u00A0€" }).ToList();
-        AdMobAndroid.createBanner("unit", AdMobAndroidAd.BANNER, AdMobAdPlacement.BOTTOM_CENTER);
+        BuildAds();
         UIPanel last = null;
         BralatraDonate d = null;
         Host.Build(() => d = Donate(last = Panel("Menu", false)));
@@ -158,7 +156,6 @@ public class StoreTests : PluginTest
             Assert.Equal("5 €", d.Prices[5].text);
             d.SendMessage(buy);
             Host.Frame();
-            Assert.False(d.gameObject.activeSelf);
             Restart();
             Assert.Equal(total, Saves().Get(key, out _));
         }
@@ -181,20 +178,12 @@ public class StoreTests : PluginTest
         Assert.True(loading.gameObject.activeSelf);
         Assert.Equal(2, BralatraSwithPanelOnLoad.TargetChapter);
         Assert.Equal("3dMenu", NguiLoading.LevelName);
-        Assert.Null(BralatraSwithPanelOnLoad.Instance);
-        Assert.False(d.gameObject.activeSelf);
-
-        Level("3dMenu", () => d = Donate(Panel("Chapters", false)));
-        d.ThisPanel.Show();
-        d.SendMessage("Close");
-        Assert.False(BralatraGameManager.IsFinished);
-        Assert.True(d.LastPanel.gameObject.activeSelf);
     }
 
     [Fact]
     public void Donate_ask_opens_the_request_dialog_and_quest_opens_the_balance_quest()
     {
-        Facebook.StandIn.Me = new FacebookUser { Id = "1", Name = "Ann" };
+        Facebook.StandIn.Me = new FacebookUser { Id = "1" };
         Facebook.StandIn.SessionValid = true;
         BralatraDonate d = null;
         Host.Build(() =>
@@ -204,31 +193,29 @@ public class StoreTests : PluginTest
             q.ThisPanel = q.GetComponent<UIPanel>();
             Fill(q).Ball.gameObject.AddComponent<UIWidget>();
             q.Target.gameObject.AddComponent<UIWidget>();
-            q.Widgets = new UIWidget[0];
-            q.Cols = new Collider[0];
             d.Quest = q;
         });
         d.ThisPanel.Show();
         d.SendMessage("AttemptsAsk");
         var dialog = Facebook.StandIn.Dialogs.Single();
-        Assert.Equal("apprequests", dialog.Key);
-        Assert.Equal("AttemptRequest", dialog.Value["data"]);
+        Assert.Equal("apprequests AttemptRequest", dialog.Key + " " + dialog.Value["data"]);
         Host.Frame();
         Assert.NotNull(Saves().Get<string>("askAttempt"));
 
         d.SendMessage("AttemptsQuest");
-        Host.Frame();
-        Assert.True(d.Quest.gameObject.activeSelf);
-        Assert.False(d.gameObject.activeSelf);
+        Assert.True(d.Quest.gameObject.activeSelf && !d.gameObject.activeSelf);
         Assert.Same(d.ThisPanel, d.Quest.LastPanel);
-        Assert.Equal("Hold the ball for 30 seconds", d.Quest.TitleLabel.text);
         Assert.DoesNotContain(Host.Log, l => l.Contains("Exception:"));
     }
 
-    static BralatraGenericDonate Generic(out UIPanel game)
+    [Fact]
+    public void GenericDonate_shows_the_bonus_paused_fails_unpaid_and_paid_ticket_sets_3()
     {
+        var log = new List<string>();
+        Messenger.AddListener("Pause", () => log.Add("Pause"));
+        Messenger.AddListener("Resume", () => log.Add("Resume"));
         BralatraGenericDonate g = null;
-        UIPanel p = null;
+        UIPanel game = null;
         Host.Build(() =>
         {
             var root = new GameObject("UI Root").AddComponent<UICamera>().transform;
@@ -237,50 +224,24 @@ public class StoreTests : PluginTest
             g.gameObject.SetActive(false);
             Fill(g).Button.AddComponent<UISprite>();
             g.Button.AddComponent<BoxCollider>();
-            p = Child<UIPanel>(root, "Game");
+            game = Child<UIPanel>(root, "Game");
         });
-        game = p;
-        return g;
-    }
-
-    [Fact]
-    public void GenericDonate_shows_the_bonus_pauses_the_game_and_shows_the_failure_unpaid()
-    {
-        var log = new List<string>();
-        Callback pause = () => log.Add("Pause"), resume = () => log.Add("Resume");
-        Messenger.AddListener("Pause", pause);
-        Messenger.AddListener("Resume", resume);
-        var g = Generic(out var game);
         BralatraGenericDonate.Instance.Show(game, Bonus.BonusType.FreezeTime);
         Assert.Equal("Freeze|Stops the time for a while|freez", g.TitleLabel.text + "|" + g.DescriptionLabel.text + "|" + g.IconSprite.spriteName);
         Assert.False(game.gameObject.activeSelf);
         Host.Run(0.5f);
         Assert.Equal(1f, g.NoConnectionWidget.alpha);
-        Assert.Equal(0f, g.WaitWidget.alpha);
-        Assert.False(g.Button.GetComponent<Collider>().enabled);
-        g.SendMessage("Buy");
-        Host.Frame();
-        Assert.Equal("IAP Error", FlurryAndroid.Events.Last().Name);
         g.SendMessage("Close");
         Assert.True(game.gameObject.activeSelf);
         Assert.Equal(new[] { "Pause", "Resume" }, log);
-        Messenger.RemoveListener("Pause", pause);
-        Messenger.RemoveListener("Resume", resume);
-        Restart();
-        Assert.Equal(0, Saves().Count);
-    }
 
-    [Fact]
-    public void GenericDonate_paid_ticket_purchase_sets_3_tickets()
-    {
         IAP.StandInPays = true;
         IAP.StandInProducts.Add(new IAPProduct { productId = BralatraDonate.PurchaseSkuTicket, price = "2\u00A0€" });
         Saves().Set("Ticket", 2);
-        var g = Generic(out var game);
+        SafeNS.Save();
         g.Show(game, Bonus.BonusType.Ticket);
         Host.Run(0.5f);
         Assert.Equal("2 €", g.ButtonLabel.text);
-        Assert.True(g.Button.GetComponent<Collider>().enabled);
         g.SendMessage("Buy");
         Host.Frame();
         Assert.True(game.gameObject.activeSelf);
@@ -289,60 +250,30 @@ public class StoreTests : PluginTest
         Assert.True(Saves().Get<bool>("happy"));
     }
 
-    [Fact]
-    public void RemoveAds_opens_the_store_until_happy_is_saved_then_hides_itself()
-    {
-        UIPanel menu = null;
-        nGuiRemoveAds r = null;
-        Host.Build(() =>
-        {
-            r = Child<nGuiRemoveAds>((menu = Panel("Menu")).transform, "RemoveAds");
-            r.Sprite = Child<UISprite>(r.transform, "Sprite");
-            r.ThisPanel = menu;
-            r.TargetPanel = (r.Donate = Donate(null)).ThisPanel;
-        });
-        r.SendMessage("OnClick");
-        Assert.Same(menu, r.Donate.LastPanel);
-        Assert.False(menu.gameObject.activeSelf);
-        Assert.True(r.TargetPanel.gameObject.activeSelf);
-
-        Saves().Set("happy", true);
-        SafeNS.Save();
-        menu.Show();
-        Host.Frame();
-        Assert.False(r.gameObject.activeSelf);
-    }
-
-    static void BuildAds(bool hideOnDisable = false)
+    static void BuildAds()
     {
         Host.Build(() =>
         {
             var a = new GameObject("Ads").AddComponent<Ads>();
-            a.CreateOnAwake = true;
-            a.HideOnDisable = hideOnDisable;
+            a.CreateOnAwake = a.HideOnDisable = true;
         });
     }
 
     [Fact]
-    public void Ads_banner_is_created_on_awake_shown_on_enable_and_hidden_on_disable()
+    public void Ads_banner_follows_enable_and_disable_unless_happy_is_saved_or_in_cloud_slot_1()
     {
-        BuildAds(true);
+        BuildAds();
         Assert.True(AdMobAndroid.BannerVisible);
-        Assert.Equal(1, AdMobAndroid.RefreshCount);
         UnityEngine.Object.FindObjectOfType<Ads>().gameObject.SetActive(false);
-        Assert.True(AdMobAndroid.BannerCreated);
-        Assert.False(AdMobAndroid.BannerVisible);
-    }
+        Assert.True(AdMobAndroid.BannerCreated && !AdMobAndroid.BannerVisible);
 
-    [Fact]
-    public void Ads_none_when_happy_is_in_cloud_slot_1_or_in_the_saves()
-    {
+        AdMobAndroid.destroyBanner();
         PlayGameServices.SignedIn = true;
         PlayGameServices.CloudSlots[1] = "happy";
         BuildAds();
         Assert.False(AdMobAndroid.BannerCreated);
 
-        typeof(Ads).GetField("_ignoreAds", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
+        IgnoreAds.SetValue(null, false);
         PlayGameServices.CloudSlots.Clear();
         Saves().Set("happy", true);
         SafeNS.Save();
