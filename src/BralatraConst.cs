@@ -15,7 +15,7 @@ public class ScoreSer
     /// </summary>
     public void Serialize()
     {
-        var fc = new FileStream(Application.dataPath + "\\[S] Scripts\\BralatraConst.cs", FileMode.Create, FileAccess.Write);
+        var fc = new FileStream(Path.Combine(Application.dataPath, "[S] Scripts", "BralatraConst.cs"), FileMode.Create, FileAccess.Write);
         TextWriter tw = new StreamWriter(fc);
         tw.Write(
             "public class BralatraConst\r\n" +

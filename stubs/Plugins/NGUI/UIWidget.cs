@@ -55,7 +55,10 @@ public class UIWidget : UIRect
         MarkAsChanged();
     }
 
-    // Geometry hook: the stand-in draws nothing, so it is not asked for geometry.
+    // The geometry of the last fill (what NGUI's panel would draw).
+    [System.NonSerialized] public UIGeometry geometry;
+
+    // Geometry hook: asked for the widget's vertices when it changed, as a panel's redraw does.
     public virtual void OnFill(BetterList<Vector3> verts, BetterList<Vector2> uvs, BetterList<Color32> cols)
     {
     }
@@ -67,6 +70,19 @@ public class UIWidget : UIRect
     private void Update()
     {
         OnUpdate();
+        // A panel above the widget refills its geometry when the widget changed; nothing is drawn.
+        if (mChanged && NGUITools.FindInParents<UIPanel>(transform) != null)
+        {
+            geometry = new UIGeometry();
+            OnFill(geometry.verts, geometry.uvs, geometry.cols);
+        }
         mChanged = false;
     }
+}
+
+public class UIGeometry
+{
+    public BetterList<Vector3> verts = new BetterList<Vector3>();
+    public BetterList<Vector2> uvs = new BetterList<Vector2>();
+    public BetterList<Color32> cols = new BetterList<Color32>();
 }

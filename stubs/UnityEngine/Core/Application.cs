@@ -7,10 +7,8 @@ namespace UnityEngine
 {
     public static class Application
     {
-        public static bool isPlaying
-        {
-            get { return true; }
-        }
+        // False stands for the editor outside play mode (scripts that run in edit mode check it).
+        public static bool isPlaying { get; set; } = true;
 
         public static bool isEditor
         {
@@ -70,6 +68,7 @@ namespace UnityEngine
         internal static void Reset()
         {
             loadedLevelName = "";
+            isPlaying = true;
             internetReachability = NetworkReachability.ReachableViaLocalAreaNetwork;
             systemLanguage = SystemLanguage.English;
         }
