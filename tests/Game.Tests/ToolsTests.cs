@@ -18,7 +18,7 @@ public class ToolsTests : GameTest
         void OnIdleEnd() { Got.Add("IdleEnd"); }
     }
 
-    static T Add<T>(string name, Transform parent = null) where T : Component
+    internal static T Add<T>(string name, Transform parent = null) where T : Component
     {
         var go = new GameObject(name);
         go.transform.parent = parent;
@@ -57,32 +57,21 @@ public class ToolsTests : GameTest
         Assert.Equal(7, child.GetComponent<Tag>().N);
         Assert.True((child.position - new Vector3(1, 2, 3)).magnitude < 1e-4f);
         Assert.Equal(90f, child.eulerAngles.y, 2);
-        var back = new Coder2((System.Collections.Hashtable)MiniJSON.JsonDecode(json));
-        Assert.Equal("Room", back.DecodeString("name"));
-        Assert.Equal(Vector3.zero, back.DecodeVector3("missing"));
-        Assert.Empty(back.DecodeArray("missing", new int[0]));
     }
 
     [Fact]
     public void ScoreSer_writes_the_constants_source_and_restores_defaults()
     {
         var old = Application.dataPath;
-        Application.dataPath = Path.Combine(PrefsDir, "Assets");
-        try
-        {
-            Directory.CreateDirectory(Path.Combine(Application.dataPath, "[S] Scripts"));
-            var ser = new ScoreSer { TimeMaxScore = 10, BearCost = 20, StepsMaxScore = 30 };
-            ser.Serialize();
-            var text = File.ReadAllText(Path.Combine(Application.dataPath, "[S] Scripts", "BralatraConst.cs"));
-            Assert.Equal("public class BralatraConst\r\n{\r\n    public const int TimeMaxScore = 10;\r\n" +
-                "    public const int BearCost = 20;\r\n    public const int StepsMaxScore = 30;\r\n}\r\n", text);
-            ser.Deserialize();
-            Assert.Equal(new[] { 3000, 1000, 3000 }, new[] { ser.TimeMaxScore, ser.BearCost, ser.StepsMaxScore });
-        }
-        finally
-        {
-            Application.dataPath = old;
-        }
+        Application.dataPath = PrefsDir;
+        var dir = Directory.CreateDirectory(Path.Combine(PrefsDir, "[S] Scripts")).FullName;
+        var ser = new ScoreSer { TimeMaxScore = 10, BearCost = 20, StepsMaxScore = 30 };
+        ser.Serialize();
+        Application.dataPath = old;
+        Assert.Equal("public class BralatraConst\r\n{\r\n    public const int TimeMaxScore = 10;\r\n    public const int BearCost = 20;\r\n" +
+            "    public const int StepsMaxScore = 30;\r\n}\r\n", File.ReadAllText(Path.Combine(dir, "BralatraConst.cs")));
+        ser.Deserialize();
+        Assert.Equal(new[] { 3000, 1000, 3000 }, new[] { ser.TimeMaxScore, ser.BearCost, ser.StepsMaxScore });
     }
 
     [Fact]

@@ -1,4 +1,4 @@
-// Stand-in for NGUI's UIWidget: keeps colour, alpha and size; nothing is drawn.
+// Stand-in for NGUI's UIWidget: keeps colour, alpha and size; refills its geometry (OnFill) when changed under a panel, nothing is drawn.
 using UnityEngine;
 
 public class UIWidget : UIRect
