@@ -258,9 +258,10 @@ public class nGuiMessageButton : MonoBehaviour
 							continue;
 						}
 						// A request under 24 hours newer than the stored one is deleted on the
-						// server and dropped from the list; otherwise its time becomes the new
+						// server and dropped from the list; otherwise its time and id become the new
 						// reference.
-						if ((lists[i][j].CreationTime - date).TotalHours < 24)
+						var hours = (lists[i][j].CreationTime - date).TotalHours;
+						if (hours >= 0 && hours < 24)
 						{
 							Facebook.instance.graphRequest("/" + lists[i][j].Id, HTTPVerb.DELETE, (s, o) =>
 							{
@@ -269,7 +270,10 @@ public class nGuiMessageButton : MonoBehaviour
 							lists[i].RemoveAt(j);
 						}
 						else
+						{
 							ns.Set<string>(string.Format("last{0}_{1}", lists[i][j].Type, lists[i][j].FromId), lists[i][j].CreationTime.ToBinary().ToString());
+							ns.Set<string>(string.Format("last{0}_{1}_Id", lists[i][j].Type, lists[i][j].FromId), lists[i][j].Id);
+						}
 
 					}
 
