@@ -12,13 +12,8 @@ public abstract class LevelTest : GameTest
 
     protected LevelTest()
     {
-        ((IDictionary)typeof(Messenger).GetField("eventTable", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Clear();
-        BralatraSwithPanelOnLoad.Instance = null;
-        BralatraGameManager.IsRunner = BralatraMovingStarted.MovingStarted = nGuiComics.ComicsRunning = NguiLoading.StillLoading = Tutorials.IsRunning = false;
-        nGuiProgressbar.FreezeTime = BralatraGameManager.SpeedUpTime = 0;
         UnbiasedTime.Offset = TimeSpan.Zero;
         EtceteraAndroid.Notifications.Clear();
-        nGuiJoystick.Input = Vector2.zero;
         Input.acceleration = new Vector3(0f, 0f, -1f);
         BralatraSwithPanelOnLoad.ApplyDefaultSave();
     }

@@ -15,14 +15,7 @@ public class LevelFlowTests : GameTest
     // A program start: no objects, no listeners, the game's statics as at launch, the default saves.
     void Fresh()
     {
-        Host.Reset();
-        ((IDictionary)typeof(Messenger).GetField("eventTable", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Clear();
-        BralatraSwithPanelOnLoad.TargetChapter = -1;
-        BralatraSwithPanelOnLoad.UnclockNextChapter = false;
-        NguiLoading.StillLoading = NguiLoading.IsRetry = false;
-        NguiLoading.LevelName = null;
-        nGuiComics.ComicsRunning = Tutorials.IsRunning = BralatraGameManager.IsRunner = false;
-        nGuiJoystick.Input = Vector2.zero;
+        Launch();
         BralatraSwithPanelOnLoad.ApplyDefaultSave();
     }
 

@@ -66,13 +66,6 @@ public class LotteryTests : GameTest
         return go.GetComponent<T>() ?? go.AddComponent<T>();
     }
 
-    static bool Pump(Func<bool> done)
-    {
-        for (var w = Stopwatch.StartNew(); !done() && w.ElapsedMilliseconds < 15000; Thread.Sleep(5))
-            Host.Frame();
-        return done();
-    }
-
     [Fact]
     public void Choosing_a_case_grants_its_lots_and_locks_for_a_server_day()
     {

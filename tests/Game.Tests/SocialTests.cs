@@ -34,13 +34,9 @@ public class SocialTests : GameTest
     static void Statics()
     {
         const BindingFlags hidden = BindingFlags.NonPublic | BindingFlags.Static;
-        ((IDictionary)typeof(Messenger).GetField("eventTable", hidden).GetValue(null)).Clear();
-        typeof(BralatraFacebook).GetProperty("LoggedIn").SetValue(null, false);
         typeof(nGuiMessageButton).GetField("_showed", hidden).SetValue(null, false);
         nGuiMessageButton.CanShow = true;
         nGuiMessages.Messages = null;
-        BralatraFacebook.FacebookStatus = 0;
-        BralatraGameManager.IsFinished = false;
         LocalizationManager.CurrentLanguage = "English (United States)";
         FB.Me = null;
         FB.SessionValid = false;
@@ -106,13 +102,6 @@ public class SocialTests : GameTest
         return go.AddComponent<T>();
     }
 
-    static bool Pump(Func<bool> done)
-    {
-        for (var w = Stopwatch.StartNew(); !done() && w.ElapsedMilliseconds < 15000; Thread.Sleep(5))
-            Host.Frame();
-        return done();
-    }
-
     static FacebookRequest Request(string from, string data, double hoursAgo = 0)
     {
         var r = new FacebookRequest { FromId = from, FromName = from, Data = data, CreatedTime = DateTime.UtcNow.AddHours(-hoursAgo) };
@@ -165,7 +154,7 @@ public class SocialTests : GameTest
 
         FB.Me = me;
         _fb.SendMessage("FacebookConnect");
-        Assert.True(Host.RunUntil(() => BralatraFacebook.FacebookStatus == 3, 1f));
+        Assert.True(Pump(() => BralatraFacebook.FacebookStatus == 3));
         Assert.Equal(1, _authorized);
         Assert.True(BralatraFacebook.LoggedIn && !_fb.Button.activeSelf);
     }

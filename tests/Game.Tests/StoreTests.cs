@@ -20,9 +20,6 @@ public abstract class PluginTest : GameTest
         FlurryAndroid.Events.Clear();
         Facebook.StandIn.Dialogs.Clear();
         Facebook.StandIn.SessionValid = false;
-        BralatraGameManager.IsFinished = Tutorials.IsRunning = nGuiComics.ComicsRunning = false;
-        BralatraSwithPanelOnLoad.Instance = null;
-        BralatraSwithPanelOnLoad.TargetChapter = -1;
         IgnoreAds.SetValue(null, false);
         foreach (var t in new[] { typeof(GPGManager), typeof(FacebookManager) })
             foreach (var f in t.GetFields(BindingFlags.NonPublic | BindingFlags.Static))
