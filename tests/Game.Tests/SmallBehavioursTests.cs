@@ -1,3 +1,4 @@
+using System.Linq;
 using System.Collections.Generic;
 using System.Reflection;
 using UnityEngine;
@@ -215,7 +216,7 @@ public class SmallBehavioursTests : GameTest
         inv.Do();
         Messenger<string>.RemoveListener("Tapped", heard);
         Assert.Equal(new[] { "x" }, got);
-        Assert.DoesNotContain(Host.Log, l => l.Contains("Exception"));
+        Assert.Equal("", string.Join("\n", Host.Log.Where(l => l.Contains("Exception"))));
         F("PrePlay").gameObject.SetActive(false);
         Object.Destroy(bird.gameObject);
         Host.Frame();

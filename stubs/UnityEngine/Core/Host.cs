@@ -28,6 +28,14 @@ namespace UnityEngine
 
         public static void Reset()
         {
+            // As at the end of a program, live scripts get OnDisable and OnDestroy first.
+            foreach (GameObject go in objects.ToArray())
+            {
+                if (!go.destroyed && go.transform.parentValue == null)
+                {
+                    DestroyNow(go);
+                }
+            }
             foreach (GameObject go in objects)
             {
                 go.destroyed = true;
