@@ -230,7 +230,7 @@ public static class SmallLevel
         return bar;
     }
 
-    static GameObject Go(string name, Transform parent)
+    public static GameObject Go(string name, Transform parent)
     {
         var go = new GameObject(name);
         if (parent != null)

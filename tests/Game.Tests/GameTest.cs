@@ -33,7 +33,7 @@ public abstract class GameTest : IDisposable
     /// A program start: no objects, no listeners, and the game's statics as at launch. Static references to
     /// objects of an earlier run are stale once the engine is reset, so they are cleared.
     /// </summary>
-    protected static void Launch()
+    public static void Launch()
     {
         Host.Reset();
         const BindingFlags statics = BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Static;

@@ -15,11 +15,7 @@ public static class RunnerLevel
     // A program start: no objects or listeners, the game's statics as at launch, default saves, a fixed seed.
     public static void Fresh()
     {
-        Host.Reset();
-        ((IDictionary)typeof(Messenger).GetField("eventTable", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Clear();
-        NguiLoading.StillLoading = NguiLoading.IsRetry = false;
-        nGuiComics.ComicsRunning = Tutorials.IsRunning = BralatraGameManager.IsRunner = false;
-        nGuiJoystick.Input = Vector2.zero;
+        GameTest.Launch();
         BralatraSwithPanelOnLoad.ApplyDefaultSave();
         UnityEngine.Random.seed = 5;
         Host.Build(Prefabs);
@@ -31,12 +27,12 @@ public static class RunnerLevel
         SmallLevel.Register(() =>
         {
             // The pause button sits in "[P] Game" under the UI root's first child.
-            Go("Pause", Go("[P] Game", Object.FindObjectOfType<UIRoot>().transform.GetChild(0)).transform).AddComponent<nGuiOnPause>();
-            var r = Go("Runner", null).AddComponent<SleepRunner>();
-            r.MainCamera = Go("Main Camera", null).AddComponent<Camera>();
-            r.BackCamera = Go("Back Camera", null).AddComponent<Camera>();
-            r.Monster = Go("Monster", null).transform;
-            Go("Model", r.Monster).AddComponent<Animator>();
+            SmallLevel.Go("Pause", SmallLevel.Go("[P] Game", Object.FindObjectOfType<UIRoot>().transform.GetChild(0)).transform).AddComponent<nGuiOnPause>();
+            var r = SmallLevel.Go("Runner", null).AddComponent<SleepRunner>();
+            r.MainCamera = SmallLevel.Go("Main Camera", null).AddComponent<Camera>();
+            r.BackCamera = SmallLevel.Go("Back Camera", null).AddComponent<Camera>();
+            r.Monster = SmallLevel.Go("Monster", null).transform;
+            SmallLevel.Go("Model", r.Monster).AddComponent<Animator>();
             r.Players = players.Select(p =>
             {
                 var a = SmallLevel.Player(0, 0, p.g).GetComponentInChildren<Animator>().transform;
@@ -61,7 +57,7 @@ public static class RunnerLevel
     {
         Host.Build(() =>
         {
-            _edit = Go("Editor", null).AddComponent<BralatraRoot>().transform;
+            _edit = SmallLevel.Go("Editor", null).AddComponent<BralatraRoot>().transform;
             content();
         });
         Segment segment;
@@ -83,7 +79,7 @@ public static class RunnerLevel
 
     public static BralatraCell Cell(int x, int y, int rotation = 0)
     {
-        var cell = Go("Cell", _edit).AddComponent<BralatraCell>();
+        var cell = SmallLevel.Go("Cell", _edit).AddComponent<BralatraCell>();
         cell.Coords = new Point2(x, y);
         cell.transform.position = new Vector3(x, 0f, y);
         cell.PrefabFloor = "default";
@@ -99,7 +95,7 @@ public static class RunnerLevel
     // A special (or movable) as the editor places one: the component and its settings, its model, Setup.
     public static T Put<T>(BralatraCell cell, Action<T> set = null) where T : MonoBehaviour
     {
-        var item = Go(typeof(T).Name, cell.transform).AddComponent<T>();
+        var item = SmallLevel.Go(typeof(T).Name, cell.transform).AddComponent<T>();
         set?.Invoke(item);
         dynamic d = item;
         ((GameObject)Object.Instantiate(d.GetPrefab())).transform.parent = item.transform;
@@ -126,42 +122,33 @@ public static class RunnerLevel
         floor.center = new Vector3(0f, -0.05f, 0f);
         floor.size = new Vector3(1f, 0.1f, 1f);
         var bear = Asset("Misc/Bear", typeof(MeshRenderer), typeof(BoxCollider)).AddComponent<ScoreAdder>();
-        bear.IdleParticle = Go("Idle", bear.transform).AddComponent<ParticleSystem>();
+        bear.IdleParticle = SmallLevel.Go("Idle", bear.transform).AddComponent<ParticleSystem>();
         var finish = Asset("FinishPlayer/RunnerFinish", typeof(BoxCollider)).AddComponent<BralatraUpwardOnTriggerEnterEvent>();
         finish.SendStay = finish.GetComponent<BoxCollider>().isTrigger = true;
         finish.SendEnter = finish.SendExit = false;
         finish.GetComponent<BoxCollider>().size = new Vector3(3f, 1f, 1f);
-        Go("Door", finish.transform).AddComponent<RunnerFinishDoor>();
-        Go("Emitter", Go("Fire", Asset("FinishPlayer/PlayerGreen", typeof(Animator), typeof(Rigidbody)).transform).transform).AddComponent<ParticleEmitter>();
+        SmallLevel.Go("Door", finish.transform).AddComponent<RunnerFinishDoor>();
+        SmallLevel.Go("Emitter", SmallLevel.Go("Fire", Asset("FinishPlayer/PlayerGreen", typeof(Animator), typeof(Rigidbody)).transform).transform).AddComponent<ParticleEmitter>();
         Asset("TP/TpBidirectRed");
-        Go("heat", Asset("Misc/Tan", typeof(BoxCollider)).transform).AddComponent<MeshRenderer>();
+        SmallLevel.Go("heat", Asset("Misc/Tan", typeof(BoxCollider)).transform).AddComponent<MeshRenderer>();
         Asset("Misc/NewRunningTrackSlow", typeof(BoxCollider));
-        Go("btn", Asset("Misc/ButtonClock").transform).AddComponent<MeshRenderer>();
-        var head = Go("head", Go("base", Asset("Misc/Attractor_Fan").transform).transform);
+        SmallLevel.Go("btn", Asset("Misc/ButtonClock").transform).AddComponent<MeshRenderer>();
+        var head = SmallLevel.Go("head", SmallLevel.Go("base", Asset("Misc/Attractor_Fan").transform).transform);
         head.AddComponent<Animator>();
-        Go("mesh", Go("wind", head.transform).transform).AddComponent<MeshRenderer>();
+        SmallLevel.Go("mesh", SmallLevel.Go("wind", head.transform).transform).AddComponent<MeshRenderer>();
         var sofa = Asset("Interior/Sofa", typeof(BoxCollider), typeof(InteriorAchievement)).AddComponent<Rigidbody>();
         sofa.GetComponent<InteriorAchievement>().IsBig = true;
         sofa.useGravity = false;
         var barrier = Asset("Interior/Barrier", typeof(MeshRenderer), typeof(InteractiveBarier)).transform;
-        Go("Door", barrier);
-        Go("Box", barrier).AddComponent<BoxCollider>();
-        Go("Flare", barrier).AddComponent<LensFlare>();
+        SmallLevel.Go("Door", barrier);
+        SmallLevel.Go("Box", barrier).AddComponent<BoxCollider>();
+        SmallLevel.Go("Flare", barrier).AddComponent<LensFlare>();
     }
 
     static GameObject Asset(string path, params Type[] components)
     {
         var go = new GameObject(path.Split('/').Last(), components);
         Host.RegisterResource(path, go);
-        return go;
-    }
-
-    static GameObject Go(string name, Transform parent)
-    {
-        var go = new GameObject(name);
-        if (parent != null)
-            go.transform.parent = parent;
-        go.transform.localPosition = Vector3.zero;
         return go;
     }
 }

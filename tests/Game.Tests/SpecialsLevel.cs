@@ -10,11 +10,7 @@ public static class SpecialsLevel
     // A program start: no objects or listeners, the game's statics as at launch.
     public static void Fresh()
     {
-        Host.Reset();
-        ((IDictionary)typeof(Messenger).GetField("eventTable", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Clear();
-        NguiLoading.StillLoading = NguiLoading.IsRetry = false;
-        nGuiComics.ComicsRunning = Tutorials.IsRunning = BralatraGameManager.IsRunner = false;
-        nGuiJoystick.Input = Vector2.zero;
+        GameTest.Launch();
         PlayGameServices.SignedIn = false;
         BralatraSwithPanelOnLoad.ApplyDefaultSave();
     }
