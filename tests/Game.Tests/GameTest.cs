@@ -63,6 +63,14 @@ public abstract class GameTest : IDisposable
         return done();
     }
 
+    /// <summary>A named child of parent holding a T, as a scene's hierarchy would.</summary>
+    protected static T Child<T>(GameObject parent, string name) where T : Component
+    {
+        var go = new GameObject(name);
+        go.transform.parent = parent.transform;
+        return go.GetComponent<T>() ?? go.AddComponent<T>();
+    }
+
     /// <summary>What a restart of the program does to the saves: memory is gone, the file stays.</summary>
     protected static void Restart()
     {

@@ -49,13 +49,6 @@ public abstract class ScreenTest : GameTest
         return root;
     }
 
-    protected static T Child<T>(GameObject parent, string name) where T : Component
-    {
-        var go = new GameObject(name);
-        go.transform.parent = parent.transform;
-        return go.GetComponent<T>() ?? go.AddComponent<T>();
-    }
-
     protected static void Load(string level, System.Action build = null)
     {
         Host.Scenes[level] = build;

@@ -59,13 +59,6 @@ public class LotteryTests : GameTest
         });
     }
 
-    static T Child<T>(GameObject parent, string name) where T : Component
-    {
-        var go = new GameObject(name);
-        go.transform.parent = parent.transform;
-        return go.GetComponent<T>() ?? go.AddComponent<T>();
-    }
-
     [Fact]
     public void Choosing_a_case_grants_its_lots_and_locks_for_a_server_day()
     {

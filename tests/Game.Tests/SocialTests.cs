@@ -95,13 +95,6 @@ public class SocialTests : GameTest
         Assert.DoesNotContain(Host.Log, l => l.Contains("Exception:"));
     }
 
-    static T Child<T>(GameObject parent, string name) where T : Component
-    {
-        var go = new GameObject(name);
-        go.transform.parent = parent.transform;
-        return go.AddComponent<T>();
-    }
-
     static FacebookRequest Request(string from, string data, double hoursAgo = 0)
     {
         var r = new FacebookRequest { FromId = from, FromName = from, Data = data, CreatedTime = DateTime.UtcNow.AddHours(-hoursAgo) };
