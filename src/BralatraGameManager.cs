@@ -197,7 +197,7 @@ public class BralatraGameManager : MonoBehaviour
 			else
 				Debug.LogWarning("DonatePanel not set!", this);
 
-			var strings = Application.loadedLevelName.Split('-');
+			var strings = Application.loadedLevelName.TrimStart('r').Split('-');
 			BralatraSwithPanelOnLoad.TargetChapter = int.Parse(strings[0]) - 1;
 			BralatraSwithPanelOnLoad.Instance = null;
 			NguiLoading.LevelName = "3dMenu";
