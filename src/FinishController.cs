@@ -60,26 +60,6 @@ public class FinishController : MonoBehaviour
 
 		WinSplashes.alpha = 0;
 
-		int ch;
-		BralatraSwithPanelOnLoad.Instance.LevelInfo.GetSceneParams(Application.loadedLevelName, out ch);
-		// All three chapter achievements fire only when every level in the chapter has 3 stars.
-		// Other chapter numbers unlock nothing.
-		if (StarsProgress.GetStarsForChapter(ch) == 3 * BralatraSwithPanelOnLoad.Instance.LevelInfo.LevelsAt(ch))
-		{
-			switch (ch)
-			{
-				case 1:
-					PlayGameServices.unlockAchievement("ACHIEVEMENT_ID_CHAPTER_1", true);
-					break;
-				case 2:
-					PlayGameServices.unlockAchievement("ACHIEVEMENT_ID_CHAPTER_2", true);
-					break;
-				case 3:
-					PlayGameServices.unlockAchievement("ACHIEVEMENT_ID_CHAPTER_3", true);
-					break;
-			}
-		}
-
 		Star1.alpha = 1;
 		Star2.alpha = 1;
 		Star3.alpha = 1;
@@ -145,6 +125,24 @@ public class FinishController : MonoBehaviour
 
 		// Both keys are saved together after both updates.
 		SafeNS.Save();
+
+		// All three chapter achievements fire only when every level in the chapter has 3 stars.
+		// Other chapter numbers unlock nothing.
+		if (StarsProgress.GetStarsForChapter(ch) == 3 * BralatraSwithPanelOnLoad.Instance.LevelInfo.LevelsAt(ch))
+		{
+			switch (ch)
+			{
+				case 1:
+					PlayGameServices.unlockAchievement("ACHIEVEMENT_ID_CHAPTER_1", true);
+					break;
+				case 2:
+					PlayGameServices.unlockAchievement("ACHIEVEMENT_ID_CHAPTER_2", true);
+					break;
+				case 3:
+					PlayGameServices.unlockAchievement("ACHIEVEMENT_ID_CHAPTER_3", true);
+					break;
+			}
+		}
 
 		if (BralatraFacebook.LoggedIn && !string.IsNullOrEmpty(BralatraFacebook.Id))
 		{

@@ -102,6 +102,23 @@ public class AchievementTests : PluginTest
     }
 
     [Fact]
+    public void Achievements_chapter_unlocks_on_the_clear_that_gives_its_last_three_stars()
+    {
+        PlayGameServices.SignedIn = true;
+        Saves().Set("lvl_1-1_stars", 3);
+        SafeNS.Save();
+        FinishController f = null;
+        Level("1-2", () =>
+        {
+            new GameObject("Root").AddComponent<BralatraRoot>().CurrentScore = 1000f;
+            f = Fill(Panel("Win", false).gameObject.AddComponent<FinishController>());
+        });
+        f.gameObject.SetActive(true);
+        Assert.Equal(3, StarsProgress.GetStarsForLevel(1, 2));
+        Assert.Equal(1, Steps("ACHIEVEMENT_ID_CHAPTER_1"));
+    }
+
+    [Fact]
     public void ShowAwards_signs_in_first_when_needed_then_opens_the_achievements()
     {
         BralatraShowAwards b = null;
