@@ -115,9 +115,9 @@ public class NguiCloudActions : MonoBehaviour
     private void GpgManagerOnAuthenticationSucceededEvent(string s)
     {
         print("Authentication Succeeded");
+        // After sign-in, the action that required it runs, only on the button whose tap started it.
+        if (_cando) return;
         _cando = true;
-        // After sign-in, the action that required it runs. Every active instance does this, not
-        // only the one tapped.
         Do();
     }
 
@@ -130,6 +130,7 @@ public class NguiCloudActions : MonoBehaviour
     private void GpgManagerOnLoadCloudDataForKeySucceededEvent(int i, string s)
     {
         print("DataLoad Succeeded");
+        if (_cando) return;
         SafeNS.CloudLoad();
         _cando = true;
         MessageReceiver.SendMessage("OnClick", SendMessageOptions.DontRequireReceiver);

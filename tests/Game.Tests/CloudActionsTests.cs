@@ -17,15 +17,19 @@ public class CloudActionsTests : GameTest
     CloudReceiver _receiver;
     readonly SafeNS _store = new SafeNS(BralatraGameManager.AppName);
 
-    void Make(NguiCloudActions.ModeEnum mode)
+    NguiCloudActions Make(params NguiCloudActions.ModeEnum[] modes)
     {
         Host.Build(() =>
         {
             _receiver = new GameObject("Menu").AddComponent<CloudReceiver>();
-            _button = new GameObject("Cloud" + mode).AddComponent<NguiCloudActions>();
-            _button.Mode = mode;
-            _button.MessageReceiver = _receiver.gameObject;
+            foreach (var mode in modes)
+            {
+                _button = new GameObject("Cloud" + mode).AddComponent<NguiCloudActions>();
+                _button.Mode = mode;
+                _button.MessageReceiver = _receiver.gameObject;
+            }
         });
+        return _button;
     }
 
     public override void Dispose()
@@ -49,6 +53,21 @@ public class CloudActionsTests : GameTest
         Assert.True(PlayGameServices.SignedIn);
         Assert.Equal(1, _receiver.Clicks);
         Assert.Contains("\"attempts\":8", PlayGameServices.CloudSlots[0].Replace(" ", ""));
+    }
+
+    [Fact]
+    public void Only_the_button_that_was_tapped_acts_on_the_sign_in_and_on_the_load()
+    {
+        var load = Make(NguiCloudActions.ModeEnum.Clear, NguiCloudActions.ModeEnum.Save, NguiCloudActions.ModeEnum.Load);
+        _store.Set("attempts", 13);
+        GameObject.Find("CloudSave").SendMessage("OnClick");
+        Host.Run(0.1f);
+        Assert.Equal((1, 13), (_receiver.Clicks, _store.Get<int>("attempts")));
+        Assert.Contains("\"attempts\":13", PlayGameServices.CloudSlots[0].Replace(" ", ""));
+
+        load.SendMessage("OnClick");
+        Host.Run(0.1f);
+        Assert.Equal(2, _receiver.Clicks);
     }
 
     [Fact]
