@@ -312,13 +312,13 @@ public class SleepRunner : MonoBehaviour
                     // Tiles start 5 units below and rise over 0.5–1.5 s. StopMoving is added as a
                     // one-shot handler, so it runs once when the tween ends.
                     var go = PoolManager.Spawn(pref, new Vector3(dx, -5, _lastZ));
+                    var tp = go.GetComponent<PoolDespawn>();
+                    tp.Cell = Cells[i + _lastZ * Width];
+                    tp.StartMoving();
                     if (isEmpty)
                     {
                         go.renderer.enabled = false;
                     }
-                    var tp = go.GetComponent<PoolDespawn>();
-                    tp.Cell = Cells[i + _lastZ * Width];
-                    tp.StartMoving();
                     var drop = UnityEngine.Random.Range(0.5f, 1.5f);
                     var tw = TweenPosition.Begin(go, drop, new Vector3(dx, 0, (float)_lastZ));
                     EventDelegate.Add(tw.onFinished, tp.StopMoving, true);

@@ -170,6 +170,29 @@ public class RunnerTests : GameTest
     }
 
     [Fact]
+    public void Caught_with_no_attempts_left_opens_the_donate_panel_and_the_menu_of_the_chapter_is_next()
+    {
+        new SafeNS(BralatraGameManager.AppName).Set("attempts", 0);
+        SafeNS.Save();
+        Plain(s => s.MosterSpeed = 2f, (1, 1.5f, MovableGroup.Green));
+        var donate = BralatraSwithPanelOnLoad.Instance.Donate;
+        Assert.True(Host.RunUntil(() => donate.gameObject.activeSelf, 8f));
+        Assert.Equal(("3dMenu", 1), (NguiLoading.LevelName, BralatraSwithPanelOnLoad.TargetChapter));
+        Assert.Null(BralatraSwithPanelOnLoad.Instance);
+    }
+
+    [Fact]
+    public void Empty_cells_rise_with_a_floor_tile_whose_renderer_is_hidden()
+    {
+        var r = R.Play(R.Rows(0, 14, () => R.At(1, 14).PrefabFloor = "_Empty_"), new[] { R.Rows(0, 1) }, new[] { 100f }, R.Rows(0, 1),
+            s => s.PlayerSpeed = 2f, (1, 1f, MovableGroup.Green));
+        Assert.True(Host.RunUntil(() => C(r, 1, 14).gameObject.activeSelf, 10f));
+        var tiles = Object.FindObjectsOfType<PoolDespawn>().Where(p => p.Cell.Coords.Y == 14).OrderBy(p => p.Cell.Coords.X);
+        Assert.Equal(new[] { true, false, true }, tiles.Select(p => p.renderer.enabled));
+        NoExceptions();
+    }
+
+    [Fact]
     public void Fall_with_no_ground_under_the_player_ends_the_game()
     {
         var holed = R.Edit(() =>
