@@ -12,8 +12,6 @@ public abstract class LevelTest : GameTest
 
     protected LevelTest()
     {
-        UnbiasedTime.Offset = TimeSpan.Zero;
-        EtceteraAndroid.Notifications.Clear();
         Input.acceleration = new Vector3(0f, 0f, -1f);
         BralatraSwithPanelOnLoad.ApplyDefaultSave();
     }

@@ -1,8 +1,11 @@
 using System;
 using System.Collections;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Reflection;
+using System.Runtime.CompilerServices;
 using System.Threading;
 using UnityEngine;
 using Xunit;
@@ -30,29 +33,29 @@ public abstract class GameTest : IDisposable
     }
 
     /// <summary>
-    /// A program start: no objects, no listeners, and the game's statics as at launch. Static references to
-    /// objects of an earlier run are stale once the engine is reset, so they are cleared.
+    /// A program start: no objects, no listeners, and the statics of the game, its plugins' stand-ins and the
+    /// device settings it writes as they were when the tests were loaded (collections as copies).
     /// </summary>
     public static void Launch()
     {
         Host.Reset();
-        const BindingFlags statics = BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Static;
-        ((IDictionary)typeof(Messenger).GetField("eventTable", statics).GetValue(null)).Clear();
-        foreach (var t in typeof(BralatraGameManager).Assembly.GetTypes())
-            if (!t.ContainsGenericParameters)
-                foreach (var f in t.GetFields(statics))
-                    if (typeof(UnityEngine.Object).IsAssignableFrom(f.FieldType) && !f.IsInitOnly && !f.IsLiteral)
-                        f.SetValue(null, null);
-        BralatraSwithPanelOnLoad.TargetChapter = -1;
-        BralatraSwithPanelOnLoad.UnclockNextChapter = false;
-        NguiLoading.StillLoading = NguiLoading.IsRetry = false;
-        NguiLoading.LevelName = null;
-        nGuiComics.ComicsRunning = Tutorials.IsRunning = BralatraGameManager.IsRunner = BralatraGameManager.IsFinished = false;
-        BralatraMovingStarted.MovingStarted = false;
-        nGuiProgressbar.FreezeTime = BralatraGameManager.SpeedUpTime = 0;
-        nGuiJoystick.Input = Vector2.zero;
-        typeof(BralatraFacebook).GetProperty("LoggedIn").SetValue(null, false);
-        BralatraFacebook.FacebookStatus = 0;
+        foreach (var f in _atLaunch)
+            f.Key.SetValue(null, Copy(f.Value));
+        PlayGameServices.StandInResetAchievements();
+    }
+
+    static Dictionary<FieldInfo, object> _atLaunch;
+
+    static object Copy(object v) { return v is Array a ? a.Clone() : v is ICollection ? Activator.CreateInstance(v.GetType(), v) : v; }
+
+    [ModuleInitializer]
+    internal static void RecordLaunch()
+    {
+        const BindingFlags statics = BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Static | BindingFlags.DeclaredOnly;
+        _atLaunch = typeof(BralatraGameManager).Assembly.GetTypes().Concat(typeof(PlayGameServices).Assembly.GetTypes())
+            .Concat(new[] { typeof(AudioListener), typeof(QualitySettings), typeof(Screen), typeof(Input) })
+            .Where(t => !t.ContainsGenericParameters).SelectMany(t => t.GetFields(statics))
+            .Where(f => !f.IsInitOnly && !f.IsLiteral).ToDictionary(f => f, f => Copy(f.GetValue(null)));
     }
 
     /// <summary>Runs frames in real time until done (or 15 s pass): what waiting on real HTTP takes.</summary>

@@ -5,27 +5,9 @@ using System.Reflection;
 using UnityEngine;
 using Xunit;
 
-// Stand-ins and game statics as on a fresh install: unpaid, signed out, no banner.
+// Stand-ins and game statics as on a fresh install (GameTest.Launch): unpaid, signed out, no banner.
 public abstract class PluginTest : GameTest
 {
-    protected PluginTest()
-    {
-        IAP.StandInPays = false;
-        IAP.StandInProducts = new List<IAPProduct>();
-        PlayGameServices.SignedIn = false;
-        PlayGameServices.CloudSlots.Clear();
-        PlayGameServices.StandInResetAchievements();
-        PlayGameServices.AchievementsShown = 0;
-        AdMobAndroid.destroyBanner();
-        FlurryAndroid.Events.Clear();
-        Facebook.StandIn.Dialogs.Clear();
-        Facebook.StandIn.SessionValid = false;
-        IgnoreAds.SetValue(null, false);
-        foreach (var t in new[] { typeof(GPGManager), typeof(FacebookManager) })
-            foreach (var f in t.GetFields(BindingFlags.NonPublic | BindingFlags.Static))
-                f.SetValue(null, null);
-    }
-
     protected static readonly FieldInfo IgnoreAds = typeof(Ads).GetField("_ignoreAds", BindingFlags.NonPublic | BindingFlags.Static);
 
     protected static SafeNS Saves()
