@@ -35,9 +35,6 @@ public class CloudActionsTests : GameTest
     public override void Dispose()
     {
         _button.gameObject.SetActive(false);
-        PlayGameServices.SignedIn = false;
-        PlayGameServices.StandInSignInFails = false;
-        PlayGameServices.CloudSlots.Clear();
         base.Dispose();
     }
 

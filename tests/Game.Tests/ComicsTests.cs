@@ -213,7 +213,6 @@ public class ComicsTests : ScreenTest
     public void Win_titles_and_labels_read_the_terms_in_the_language_of_the_device()
     {
         Application.systemLanguage = SystemLanguage.Russian;
-        BralatraGameManager.IsRunner = false;
         Kept();
         FinishController fin = null;
         BralatraRoot root = null;

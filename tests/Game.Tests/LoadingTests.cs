@@ -1,36 +1,16 @@
 using System.IO;
-using I2.Loc;
 using UnityEngine;
 using Xunit;
 
 // Clears the flags the screens share, registers blank chapter pictures, restores the device settings.
 public abstract class ScreenTest : GameTest
 {
-    readonly string _obb = GooglePlayDownloader.ExpansionFolder;
-
     protected ScreenTest()
     {
-        Clear();
         foreach (var s in new[] { "hd", "sd" })
             for (int c = 1; c <= 3; c++)
                 for (int n = 1; n <= 2; n++)
                     Host.RegisterResource("Loading/ch" + c + "_" + s + n, new Texture2D(1, 1));
-    }
-
-    static void Clear()
-    {
-        NguiLoading.StillLoading = NguiLoading.IsRetry = nGuiComics.ComicsRunning = Tutorials.IsRunning = false;
-        nGuiComics.GamePanelToShow = null;
-        LocalizationManager.CurrentLanguage = "English (United States)";
-    }
-
-    public override void Dispose()
-    {
-        Clear();
-        Screen.width = 1280;
-        Screen.height = 720;
-        GooglePlayDownloader.ExpansionFolder = _obb;
-        base.Dispose();
     }
 
     // The kept object levels find: the panel switcher (inactive: only its fields are read) with its LevelInfo.

@@ -15,10 +15,6 @@ public class MenuTests : GameTest
     public MenuTests()
     {
         Static(typeof(BralatraSwithPanelOnLoad), "_firstLaunch", false);
-        Static(typeof(SwitchCameraPos), "_cur", 0);
-        Static(typeof(BralatraGenericDonate), "_instance", null);
-        BralatraSwithPanelOnLoad.TargetChapter = -1;
-        FB.SessionValid = false; FB.Requests.Clear(); FB.Dialogs.Clear();
         Scenes();
     }
 

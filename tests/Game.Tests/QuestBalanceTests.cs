@@ -35,10 +35,6 @@ public class QuestBalanceTests : GameTest
     public override void Dispose()
     {
         _quest.gameObject.SetActive(false);
-        Facebook.StandIn.SessionValid = false;
-        Facebook.StandIn.Me = null;
-        TwitterAndroid.StandIn.User = null;
-        TwitterAndroid.StandIn.LoggedIn = false;
         base.Dispose();
     }
 

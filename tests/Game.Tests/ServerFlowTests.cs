@@ -11,12 +11,6 @@ public class ServerFlowTests : ServerTest
     static readonly SafeNS Ns = new SafeNS(BralatraGameManager.AppName);
     BralatraSwithPanelOnLoad _panels;
 
-    public ServerFlowTests()
-    {
-        BralatraSwithPanelOnLoad.Instance = null;
-        BralatraGameManager.IsFinished = false;
-    }
-
     static LevelInfo Levels()
     {
         var info = ScriptableObject.CreateInstance<LevelInfo>();

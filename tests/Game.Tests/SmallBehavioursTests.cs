@@ -19,10 +19,8 @@ public class SmallBehavioursTests : GameTest
     [Fact]
     public void Small_behaviours_do_their_work_in_the_frame_loop_by_their_rules()
     {
-        BralatraGameManager.IsRunner = Tutorials.IsRunning = nGuiComics.ComicsRunning = false;
         BralatraInput.StartCalibration();
         Input.acceleration = new Vector3(0.2f, -0.1f, -0.9f);
-        PlayGameServices.StandInResetAchievements();
         PlayGameServices.SignedIn = true;
         var gm = new GameObject("GM");
         gm.SetActive(false);
@@ -220,8 +218,5 @@ public class SmallBehavioursTests : GameTest
         F("PrePlay").gameObject.SetActive(false);
         Object.Destroy(bird.gameObject);
         Host.Frame();
-        Manager.SetValue(null, null);
-        Input.acceleration = new Vector3(0, 0, -1);
-        PlayGameServices.SignedIn = false;
     }
 }

@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Diagnostics;
 using System.Linq;
-using System.Reflection;
 using System.Threading;
 using I2.Loc;
 using UnityEngine;
@@ -22,29 +21,11 @@ public class SocialTests : GameTest
 
     public SocialTests()
     {
-        Statics();
         FB.Me = new FacebookUser { Id = "100", Name = "Ann", Gender = "female", Birthday = DateTime.Today.AddYears(-30).AddDays(-1), Avatar = new Texture2D(4, 4) };
         FB.Friends.AddRange(new[] { _bob, new FacebookUser { Id = "300", Avatar = new Texture2D(3, 3) } });
         _server.Start();
         Server.Url = _server.Url;
         BralatraFacebook.OnFacebookAuthorized += _count = () => _authorized++;
-    }
-
-    // The game's statics as at launch, and an empty social graph.
-    static void Statics()
-    {
-        const BindingFlags hidden = BindingFlags.NonPublic | BindingFlags.Static;
-        typeof(nGuiMessageButton).GetField("_showed", hidden).SetValue(null, false);
-        nGuiMessageButton.CanShow = true;
-        nGuiMessages.Messages = null;
-        LocalizationManager.CurrentLanguage = "English (United States)";
-        FB.Me = null;
-        FB.SessionValid = false;
-        FB.Friends.Clear();
-        FB.Requests.Clear();
-        FB.Dialogs.Clear();
-        TwitterAndroid.StandIn.User = null;
-        TwitterAndroid.StandIn.LoggedIn = false;
     }
 
     public override void Dispose()
@@ -53,7 +34,6 @@ public class SocialTests : GameTest
             if (c != null) c.gameObject.SetActive(false);
         _server.Dispose();
         BralatraFacebook.OnFacebookAuthorized -= _count;
-        Statics();
         base.Dispose();
     }
 

@@ -11,7 +11,6 @@ public static class SpecialsLevel
     public static void Fresh()
     {
         GameTest.Launch();
-        PlayGameServices.SignedIn = false;
         BralatraSwithPanelOnLoad.ApplyDefaultSave();
     }
 

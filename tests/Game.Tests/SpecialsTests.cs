@@ -33,7 +33,6 @@ public class SpecialsTests : GameTest
     public void Teleport_lifts_a_player_to_the_other_end_while_others_stand_still_and_a_one_way_end_sends_nobody()
     {
         PlayGameServices.SignedIn = true;
-        PlayGameServices.StandInResetAchievements();
         MovablePlayer a = null, b = null;
         Play(() =>
         {
