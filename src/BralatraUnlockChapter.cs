@@ -187,10 +187,10 @@ public class BralatraUnlockChapter : MonoBehaviour
                     });
                 }
             }
-            else
+            else if (!deleteAll)
             {
-                // Each handler call schedules at most one next poll, and a failed request ends
-                // polling.
+                // Each handler call schedules at most one next poll, and a failed request or the
+                // follow-up poll of an unlock ends polling.
                 StartCoroutine(Updater());
             }
         }

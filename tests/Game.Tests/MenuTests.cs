@@ -298,6 +298,9 @@ public class MenuTests : GameTest
         Host.Run(1);
         Assert.True(Saved<bool>("_unlckch2") && NoExceptions);
         Assert.Empty(FB.Requests);
+        Ticket("d");
+        Host.Run(16);
+        Assert.Single(FB.Requests);
         unlock.SendMessage("Ask");
         Assert.Equal("TicketRequest", FB.Dialogs.Single(d => d.Key == "apprequests").Value["data"]);
         unlock.SendMessage("Buy");
