@@ -152,9 +152,9 @@ namespace Vellatix
             Get(delegate(Web web) {
                 var result = this.hash;
                 var instance = default(T);
-                if (result != null) {
+                if (result != null && result.ContainsKey(RESULT)) {
                     // The payload sits under the "result" key and T must have a constructor taking
-                    // it.
+                    // it; an answer without it gives the default.
                     instance = (T)Activator.CreateInstance(typeof(T), result[RESULT]);
                 }
                 completed(instance);
@@ -169,8 +169,9 @@ namespace Vellatix
                 if (result != null)
                 {
                     var list = new List<T>();
-                    // Each element of the "result" list must be a JsonHash and becomes one T.
-                    foreach (JsonHash item in result.GetList(RESULT, false))
+                    // Each element of the "result" list must be a JsonHash and becomes one T; an
+                    // answer without the list gives none.
+                    foreach (JsonHash item in result.GetList(RESULT, true))
                     {
                         list.Add((T)Activator.CreateInstance(typeof(T), item));
                     }

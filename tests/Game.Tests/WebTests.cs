@@ -96,6 +96,10 @@ public class WebTests : ServerTest
     {
         Server.Login("", h => Assert.Fail("error answer reached the caller"));
         Pump(() => Host.Log.Any(l => l.Contains("Server error: missing socialId")));
+        ScoreItem one = new ScoreItem(new JsonHash()); ScoreItem[] none = null;
+        new Web(Base, "login").Get<ScoreItem>((ScoreItem s) => one = s);
+        new Web(Base, "scores").Get<ScoreItem>((ScoreItem[] a) => none = a);
+        Pump(() => one == null && none?.Length == 0);
 
         Srv.Dispose();
         var web = new Web(Base, "time");
