@@ -85,8 +85,9 @@ public class nGuiMessageButton : MonoBehaviour
 			yield break;
 		if (BralatraFacebook.LoggedIn)
 		{
-			// Handlers are added on each run while removal happens only in OnDisable, so repeated
-			// UpdtMsgs can subscribe them more than once.
+			// Removed first, so repeated UpdtMsgs runs keep one subscription for OnDisable to remove.
+			FacebookManager.dialogCompletedWithUrlEvent -= FacebookManagerOnDialogCompletedWithUrlEvent;
+			FacebookManager.dialogFailedEvent -= FacebookManagerOnDialogFailedEvent;
 			FacebookManager.dialogCompletedWithUrlEvent += FacebookManagerOnDialogCompletedWithUrlEvent;
 			FacebookManager.dialogFailedEvent += FacebookManagerOnDialogFailedEvent;
 
@@ -103,16 +104,11 @@ public class nGuiMessageButton : MonoBehaviour
 						switch (appRequests[i].Type)
 						{
 							case AppRequest.RequestType.ExtraAttempt:
-								// The request is deleted on the server; a response containing
-								// "true" counts one awaited deletion as done.
+								// The request is deleted on the server; any answer, failed or
+								// not, counts one awaited deletion as done.
 								Facebook.instance.graphRequest("/" + appRequests[i].Id, HTTPVerb.DELETE, (e, o) =>
 								{
-									if (o is string)
-									{
-										var s = (string)o;
-										if (s.ToLowerInvariant().Contains("true"))
-											AwaitingRequests--;
-									}
+									AwaitingRequests--;
 									Prime31.Utils.logObject(o);
 								});
 								nGuiAttempt.AttemptAdd(1, true);
@@ -128,12 +124,7 @@ public class nGuiMessageButton : MonoBehaviour
 								FacebookAndroid.showDialog("apprequests", dic);
 								Facebook.instance.graphRequest("/" + appRequests[i].Id, HTTPVerb.DELETE, (e, o) =>
 								{
-									if (o is string)
-									{
-										var s = (string)o;
-										if (s.ToLowerInvariant().Contains("true"))
-											AwaitingRequests--;
-									}
+									AwaitingRequests--;
 									Prime31.Utils.logObject(o);
 								});
 								break;
@@ -146,12 +137,7 @@ public class nGuiMessageButton : MonoBehaviour
 								FacebookAndroid.showDialog("apprequests", dict);
 								Facebook.instance.graphRequest("/" + appRequests[i].Id, HTTPVerb.DELETE, (e, o) =>
 								{
-									if (o is string)
-									{
-										var s = (string)o;
-										if (s.ToLowerInvariant().Contains("true"))
-											AwaitingRequests--;
-									}
+									AwaitingRequests--;
 									Prime31.Utils.logObject(o);
 								});
 								break;
@@ -161,9 +147,9 @@ public class nGuiMessageButton : MonoBehaviour
 					}
 					nGuiMessages.JustAccepted = false;
 					yield return new WaitForEndOfFrame();
-					// Set after the loop, so callbacks that finish before this line are
-					// overwritten by the full count of accepted messages.
-					AwaitingRequests = nGuiMessages.Messages.Count(m => m.Result);
+					// Added after the loop: callbacks that finish before this line have already
+					// counted themselves down.
+					AwaitingRequests += nGuiMessages.Messages.Count(m => m.Result);
 					// Drops accepted requests, keeping unaccepted ones in the badge.
 					appRequests = appRequests.Where((r, n) => !nGuiMessages.Messages[n].Result).ToArray();
 					nGuiMessages.Messages = null;

@@ -169,6 +169,7 @@ public class SocialTests : GameTest
         Assert.Equal(new[] { "0", "1", "2" }, toggles.Select(t => t.name));
         foreach (var t in toggles)
             t.value = true;
+        FB.Requests.RemoveAll(r => r.Data == "AttemptRequest"); // its delete fails
         Accept();
         Assert.False(_msgs.gameObject.activeSelf);
         Assert.Equal(4, Attempts);
