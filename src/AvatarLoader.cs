@@ -41,7 +41,8 @@ public class AvatarLoader : MonoBehaviour {
         {
 			//серверный запрос
             RestoreSighluete();
-			Facebook.instance.fetchProfileImageForUserId(Id, CompletionHandler);
+			// A late reply is dropped once another user's avatar was asked for.
+			Facebook.instance.fetchProfileImageForUserId(Id, t => { if (_uid == null || _uid == Id) CompletionHandler(t); });
 		}
 	}
 

@@ -253,6 +253,10 @@ public class SocialTests : GameTest
         Host.Frame();
         Host.Frame();
         Assert.Same(FB.Friends[1].Avatar, texture.mainTexture);
+        avatar.LoadAvatar("200"); avatar.LoadAvatar("300"); avatar.LoadAvatar("200");
+        Host.Frame();
+        Host.Frame();
+        Assert.Same(_bob.Avatar, texture.mainTexture);
     }
 
     [Fact]
