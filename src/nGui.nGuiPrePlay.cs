@@ -110,10 +110,11 @@ public class nGuiPrePlay : MonoBehaviour
 
     /// <summary>
     /// Also re-run from the authorization event, so every step here must tolerate running again
-    /// while already enabled.
+    /// while already enabled; the handler is removed first so it stays subscribed once.
     /// </summary>
     private void OnEnable ()
     {
+        BralatraFacebook.OnFacebookAuthorized -= BralatraFacebookOnFacebookAuthorized;
         BralatraFacebook.OnFacebookAuthorized += BralatraFacebookOnFacebookAuthorized;
         nGuiMessageButton.CanShow = false;
 
@@ -297,7 +298,7 @@ public class nGuiPrePlay : MonoBehaviour
 
     /// <summary>
     /// Friends with no server score are flagged NoHS and dropped. The "Me" entry keeps the higher
-    /// of its local and server score. ToDictionary throws if the reply repeats a socialId.
+    /// of its local and server score, and is dropped only when it has neither. ToDictionary throws if the reply repeats a socialId.
     /// </summary>
     private void ScoresComplete (IEnumerable<ScoreItem> scoreItems)
     {
@@ -321,7 +322,10 @@ public class nGuiPrePlay : MonoBehaviour
             else if (friend.Name != "Me")
                 friend.CurrentScore = socialIds[friend.Id];
             else if (friend.Name == "Me" && socialIds.ContainsKey(friend.Id))
+            {
                 friend.CurrentScore = Mathf.Max(socialIds[friend.Id], friend.CurrentScore);
+                friend.NoHS = false;
+            }
 
             _friends[i] = friend;
         }

@@ -27,10 +27,10 @@ public class ServerFlowTests : ServerTest
         return items;
     }
 
-    static void Report(string id, int score)
+    static void Report(string id, int score, int level = 2)
     {
         bool? done = null;
-        Server.ScoreReport(id, id, 1, 2, score, b => done = b);
+        Server.ScoreReport(id, id, 1, level, score, b => done = b);
         Pump(() => done == true);
     }
 
@@ -193,6 +193,12 @@ public class ServerFlowTests : ServerTest
 
         Assert.Equal(new[] { "Bo 800 f1 b", "Me 600 -1 a" }, Rows(pre));
         pre.gameObject.SetActive(false);
+        Report("me", 700, 3);
+        pre.LevelN = 3; // no local high score
+        pre.gameObject.SetActive(true);
+        Pump(() => pre.WaitWidget.alpha == 0);
+        Assert.Equal(new[] { "Me 700 -1 a" }, Rows(pre));
+        pre.gameObject.SetActive(false);
     }
 
     // Each shown row as "name score gift-id avatar".
@@ -244,7 +250,11 @@ public class ServerFlowTests : ServerTest
         pre.gameObject.SetActive(true);
         Host.Run(1);
         Assert.Equal((1f, 0f), (pre.ErrorNoWiFi.alpha, pre.ErrorNotAuthorized.alpha));
+        BralatraFacebook.FacebookStatus = 3; // runs OnEnable again
         pre.gameObject.SetActive(false);
+        nGuiMessageButton.CanShow = true;
+        BralatraFacebook.FacebookStatus = 3;
+        Assert.True(nGuiMessageButton.CanShow);
     }
 
     [Fact]
