@@ -102,8 +102,10 @@ public class TimeActivator : MonoBehaviour {
 		  ar =>
 		  {
 			if (!client.Connected) {
+				client.Close();
 				if (callback != null) callback(null);
 			} else {
+		    client.EndConnect(ar);
 		    using (var sr = new StreamReader(client.GetStream()))
 		    {
 		      var response = sr.ReadToEnd();
@@ -118,7 +120,6 @@ public class TimeActivator : MonoBehaviour {
 		      if (callback != null) callback(time);
 		    }
 			}
-		    client.EndConnect(ar);
 		  },
 		  null);
 	}
