@@ -115,11 +115,12 @@ public class BralatraFacebook : MonoBehaviour
 	{
 		if (!_isMenu) return;
 		FacebookManager.sessionOpenedEvent -= FacebookManagerOnSessionOpenedEvent;
+		GPGManager.authenticationSucceededEvent -= GpgManagerOnAuthenticationSucceededEvent;
 	}
 
 	void OnApplicationPause(bool status)
 	{
-		if (!status)
+		if (status)
 			OnApplicationQuit();
 	}
 
@@ -227,11 +228,14 @@ public class BralatraFacebook : MonoBehaviour
 		}
 
 		var aHash = o as Dictionary<string, object>;
-		var birthday = (string) aHash["birthday"];
+		object birthdayValue;
+		if (aHash == null || !aHash.TryGetValue("birthday", out birthdayValue)) return;
+		var birthday = birthdayValue as string;
 		print(String.Format("Birthday is {0}", birthday));
 
 		var firstDay = (new DateTime(1, 1, 1));
-		var bday = DateTime.ParseExact(birthday, "MM/dd/yyyy", System.Globalization.CultureInfo.InvariantCulture);
+		DateTime bday;
+		if (!DateTime.TryParseExact(birthday, "MM/dd/yyyy", System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.None, out bday)) return;
 		var diffSpan = (DateTime.Now - bday);
 		var age = (firstDay + diffSpan).Year - 1;
 
