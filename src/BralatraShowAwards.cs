@@ -28,9 +28,10 @@ public class BralatraShowAwards : MonoBehaviour {
 	
 	private void OnClick() {
 		print ("AWARD CLICKED: " + PlayGameServices.isSignedIn());
-		// When not signed in, the achievements window opens from the success callback; OnDisable
+		// When not signed in, the achievements window opens once from the success callback; OnDisable
 		// unsubscribes it so a later sign-in does not open it from a hidden button.
 		if (!PlayGameServices.isSignedIn()) {
+			GPGManager.authenticationSucceededEvent -= ShowWindow;
 			GPGManager.authenticationSucceededEvent += ShowWindow;
 			PlayGameServices.authenticate();
 		} else {
@@ -44,6 +45,7 @@ public class BralatraShowAwards : MonoBehaviour {
 	
 	private void ShowWindow(string s) {
 		print ("Autentificated " + s);
+		GPGManager.authenticationSucceededEvent -= ShowWindow;
 		PlayGameServices.showAchievements();
 	}
 }
