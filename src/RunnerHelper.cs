@@ -282,8 +282,8 @@ public static class RunnerHelper
                     hash.Add("sp_tan_phase", (cell.Special as SpecialPulse).InitPhase);
                     hash.Add("sp_tan_period", (cell.Special as SpecialPulse).PulsePeriod);
                     // The instance id is only a key linking buttons to targets inside this one
-                    // file; it is stored once per line, so a pulse cell with a switchable interior
-                    // also adds this key and Hashtable.Add throws on the duplicate.
+                    // file; a switchable interior of the same cell keeps its own under
+                    // "interior_switch_id".
                     hash.Add("ISwitchable_id", (cell.Special as SpecialPulse).GetInstanceID());
                 }
                 else if (cell.Special is SpecialTrack)
@@ -319,15 +319,14 @@ public static class RunnerHelper
                 var go = tran.GetComponent<InteractiveBarier>();
                 if(go)
                 {
-                    // Only one switchable id fits per line; a cell whose interior has both
-                    // components, or whose special already added the key, throws on the duplicate
-                    // Add.
-                    hash.Add("ISwitchable_id", go.GetInstanceID());
+                    // Kept apart from the special's "ISwitchable_id"; an interior with both
+                    // components throws on the duplicate Add.
+                    hash.Add("interior_switch_id", go.GetInstanceID());
                 }
                 var go2 = tran.GetComponent<InteractiveDoorRotating>();
                 if (go2)
                 {
-                    hash.Add("ISwitchable_id", go2.GetInstanceID());
+                    hash.Add("interior_switch_id", go2.GetInstanceID());
                 }
             }
 
@@ -540,9 +539,11 @@ public static class RunnerHelper
                 var tr = cell.transform.FindChild("Interior");
                 tr.localPosition = offsetPos;
 
-                if (hash.ContainsKey("ISwitchable_id"))
+                // Segments saved before the interior had its own key keep it in "ISwitchable_id".
+                var idKey = hash.ContainsKey("interior_switch_id") ? "interior_switch_id" : "ISwitchable_id";
+                if (hash.ContainsKey(idKey))
                 {
-                    int id = (int) (double) hash["ISwitchable_id"];
+                    int id = (int) (double) hash[idKey];
                     Component go = tr.GetComponent<InteractiveBarier>();
                     if (go != null)
                     {

@@ -41,10 +41,12 @@ public class RunnerTests : GameTest
             R.Put<SpecialTeleport>(R.Cell(2, 0), t => t.Group = MovableGroup.Red);
             var button = R.Put<SpecialButton>(R.Cell(1, 0), b => { b.Lock = SpecialButton.LockType.TimeOut; b.Timeout = 2f; });
             R.Put<SpecialFan>(R.Cell(0, 1), f => { f.Radius = 2f; f.Angle = 45f; f.NoWind = true; });
-            R.Put<SpecialPulse>(R.Cell(1, 1), p => { p.InitPhase = 1.5f; p.PulsePeriod = 4f; });
+            R.Cell(1, 1);
             R.Put<SpecialTrack>(R.Cell(2, 1), t => t.PlayOnAwake = false);
             R.Put<SpecialFinishRunner>(R.Cell(0, 2));
-            button.Target = R.Interior(R.Cell(1, 2, 180), "Barrier", new Vector3(0f, 0f, 0.25f)).GetComponent<InteractiveBarier>();
+            var pulsed = R.Cell(1, 2, 180);
+            R.Put<SpecialPulse>(pulsed, p => { p.InitPhase = 1.5f; p.PulsePeriod = 4f; });
+            button.Target = R.Interior(pulsed, "Barrier", new Vector3(0f, 0f, 0.25f)).GetComponent<InteractiveBarier>();
             R.Put<MovablePlayer>(R.Cell(2, 2), m => m.Group = MovableGroup.Green);
         });
         Assert.StartsWith("{\"config\":16}", seg.Data);
@@ -58,7 +60,7 @@ public class RunnerTests : GameTest
         Assert.Same(barrier.GetComponent<InteractiveBarier>(), button2.Target);
         Assert.Equal(("Barrier", 180, new Vector3(0f, 0f, 0.25f)), (C(r, 1, 22).Obstacle, C(r, 1, 22).Rotation, barrier.localPosition));
         var fan = (SpecialFan)C(r, 0, 21).Special;
-        var pulse = (SpecialPulse)C(r, 1, 21).Special;
+        var pulse = (SpecialPulse)C(r, 1, 22).Special;
         Assert.Equal((2f, 45f, true, 1.5f, 4f), (fan.Radius, fan.Angle, fan.NoWind, pulse.InitPhase, pulse.PulsePeriod));
         Assert.False(((SpecialTrack)C(r, 2, 21).Special).PlayOnAwake);
         Assert.IsType<SpecialFinishRunner>(C(r, 0, 22).Special);
