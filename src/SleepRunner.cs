@@ -355,8 +355,8 @@ public class SleepRunner : MonoBehaviour
         }
         var mpos = Monster.position;
         mpos.z = EnemyPos;
-        // Eases toward the first player's x only, whichever one is rearmost.
-        mpos.x = Mathf.Lerp(mpos.x, Players[0].position.x, Time.deltaTime);
+        // Eases toward the rearmost player's x, the one the catch test above checks.
+        mpos.x = Mathf.Lerp(mpos.x, firstTransform.x, Time.deltaTime);
         Monster.position = mpos;
     }
 

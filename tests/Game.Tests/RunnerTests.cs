@@ -156,7 +156,7 @@ public class RunnerTests : GameTest
     }
 
     [Fact]
-    public void Monster_catches_the_rearmost_within_08_behind_and_1_aside_and_passes_one_further_aside()
+    public void Monster_eases_to_the_rearmost_lane_and_catches_it_within_08_behind_and_1_aside()
     {
         var r = Plain(s => s.MosterSpeed = 2f, (1, 3f, MovableGroup.Green), (1, 1.5f, MovableGroup.Blue));
         Assert.True(Host.RunUntil(() => BralatraGameManager.IsGameOver, 2f));
@@ -166,9 +166,8 @@ public class RunnerTests : GameTest
 
         R.Fresh();
         r = Plain(s => s.MosterSpeed = 2f, (0, 3f, MovableGroup.Green), (2, 1.5f, MovableGroup.Blue));
-        Host.Run(3f);
-        Assert.False(BralatraGameManager.IsGameOver);
-        Assert.True(r.EnemyPos > r.Players[1].position.z + 1f);
+        Assert.True(Host.RunUntil(() => BralatraGameManager.IsGameOver, 3f));
+        Assert.True(Burnt(r.Players[1]) && r.Monster.position.x > 1f);
     }
 
     [Fact]
