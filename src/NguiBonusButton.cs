@@ -32,7 +32,7 @@ public class NguiBonusButton : MonoBehaviour
         // path each 0.2 seconds.
         while (_pathPointsLeft >= 0)
         {
-            // OnLevelLoaded clears _alreadyUsed, which stops the trail and resets the button.
+            // Clearing _alreadyUsed stops the trail and resets the button.
             if (!_alreadyUsed)
             {
                 _pathPointsLeft = -1;
@@ -287,6 +287,9 @@ public class NguiBonusButton : MonoBehaviour
         {
             StopAllCoroutines();
             _alreadyUsed = false;
+            // The stopped trail can no longer reset the button; an inactive one resets in OnEnable.
+            _pathPointsLeft = -1;
+            if (gameObject.activeInHierarchy) UpdateButton();
         }
     }
 }

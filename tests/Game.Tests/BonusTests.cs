@@ -93,6 +93,11 @@ public class BonusTests : LevelTest
         Assert.InRange(steps[0].renderer.material.color.a, 0.2f, 0.8f);
         Host.Run(2f);
         Assert.Equal(0, Steps());
+
+        Click(button);
+        button.OnLevelLoaded();
+        Host.Run(0.5f);
+        Assert.Equal("1 True", Look(button));
     }
 
     [Fact]
