@@ -27,6 +27,7 @@ public class MovablePlayer : BralatraMovable
     public Vector3 ExternalVelocity = Vector3.zero;
     private float _animSpeed;
     private float _wait;
+    private static int _speedUpFrame;
     private BralatraCell _cell;
     public static readonly int BedHrap = Animator.StringToHash("Base Layer.Hrap");
 
@@ -180,7 +181,10 @@ public class MovablePlayer : BralatraMovable
 
 		if (BralatraGameManager.SpeedUpTime > 0)
 		{
-			BralatraGameManager.SpeedUpTime -= Time.deltaTime;
+			// The timer is shared, so only the first player to update in a frame counts it down.
+			if (_speedUpFrame != Time.frameCount)
+				BralatraGameManager.SpeedUpTime -= Time.deltaTime;
+			_speedUpFrame = Time.frameCount;
 			// The power-up doubles speed and shows fire until its shared timer runs out.
 			Speed = 2;
 			if (!_fireGo.activeSelf)

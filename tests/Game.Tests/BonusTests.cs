@@ -24,7 +24,7 @@ public class BonusTests : LevelTest
     static int Steps() { return Object.FindObjectsOfType<Step>().Length; }
 
     [Fact]
-    public void Freeze_stops_the_level_timer_and_SpeedUp_doubles_speed_for_ten_seconds()
+    public void Freeze_stops_the_level_timer_and_SpeedUp_doubles_speed_of_both_players_for_ten_seconds()
     {
         Load("2-1");
         NguiBonusButton freeze = null, speed = null;
@@ -36,9 +36,12 @@ public class BonusTests : LevelTest
             Manager();
             Make<BralatraInputManager>("Input");
             bar = Fill(Make<UISlider>("Timer").gameObject.AddComponent<nGuiProgressbar>());
-            player = Make<MovablePlayer>("Player");
-            Make<Animator>("Body", player).gameObject.AddComponent<Rigidbody>();
-            fire = Make<ParticleEmitter>("Flame", Make<Transform>("Fire", player, false));
+            for (int i = 0; i < 2; i++)
+            {
+                player = Make<MovablePlayer>("Player");
+                Make<Animator>("Body", player).gameObject.AddComponent<Rigidbody>();
+                fire = Make<ParticleEmitter>("Flame", Make<Transform>("Fire", player, false));
+            }
             freeze = Button(Bonus.BonusType.FreezeTime);
             speed = Button(Bonus.BonusType.SpeedUp);
         });
