@@ -171,7 +171,9 @@ public class BralatraLotery : MonoBehaviour
 
     private IEnumerator MoveLots(int i, bool notApply, float delay)
     {
-        yield return new WaitForSeconds(delay);
+        // Real time, as in the loops below, so the lots arrive while the game is paused.
+        for (float d = 0; d < delay; d += RealTime.deltaTime)
+            yield return new WaitForEndOfFrame();
 
         var tr = Cases[i];
         var randomLots = GetRandom();
@@ -214,13 +216,13 @@ public class BralatraLotery : MonoBehaviour
         var oldPos = tr.parent.parent.localPosition;
 
         var offset = lotTransforms.Length - 1;
-        for (float j = 0; j < 1; j += Time.deltaTime)
+        for (float j = 0; j < 1; j += RealTime.deltaTime)
         {
             float y;
             if (notApply)
             {
                 y = j*50f;
-                j += Time.deltaTime;
+                j += RealTime.deltaTime;
             }
             else
             {

@@ -66,6 +66,7 @@ public class LotteryTests : GameTest
         Assert.True(Pump(() => _lottery.Colliders[0].enabled && _lottery.Wait.alpha == 0f));
         Assert.True(_lottery.Lots.activeSelf);
 
+        Time.timeScale = 0f;
         _lottery.SendMessage("Chose2");
         _lottery.SendMessage("Close");
         Assert.True(_lottery.gameObject.activeSelf);
