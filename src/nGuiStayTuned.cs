@@ -10,6 +10,8 @@ public class nGuiStayTuned : MonoBehaviour {
 
     public int Days { get; set; }
 
+    private GameObject _lot;
+
     void OnEnable ()
     {
         Description.text = string.Format(ScriptLocalization.code_staytuned, Days);
@@ -25,7 +27,9 @@ public class nGuiStayTuned : MonoBehaviour {
         {
             lot = Lotery.GetRandom()[0];
         } while (lot.BoosterType == Bonus.BonusType.None);
-        var go = (GameObject) Instantiate(lot.gameObject);
+        // The lot shown the last time goes, so one lot stands under the panel.
+        if (_lot != null) Destroy(_lot);
+        var go = _lot = (GameObject) Instantiate(lot.gameObject);
 
         go.transform.parent = transform;
 

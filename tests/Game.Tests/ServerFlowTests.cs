@@ -97,6 +97,7 @@ public class ServerFlowTests : ServerTest
             }
         }
         Assert.Equal(new[] { 3, 5, 7, 10 }, shown);
+        Assert.Single(fb.StayTuned.GetComponentsInChildren<Lot>(true));
         bool found;
         Assert.Equal(4, Ns.Get("SpeedUp", out found));
     }
