@@ -165,6 +165,8 @@ void Awake()
 
 	void Update()
 	{
+		// Start runs only once, so textures that OnDisable dropped are loaded again here.
+		if (mSpriteNames == null) Start();
 		if (mActive && mSpriteNames.Length > 1 && Application.isPlaying && FPS > 0f)
 		{
 			mDelta += RealTime.deltaTime;

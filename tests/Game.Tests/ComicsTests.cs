@@ -120,6 +120,8 @@ public class ComicsTests : ScreenTest
         Assert.True(Host.RunUntil(() => a.enabled, 1f));
         Time.timeScale = 0.5f;
         Host.Frame();
+        a.gameObject.SetActive(false);
+        a.gameObject.SetActive(true);
         var mat = a.GetComponent<MeshRenderer>().sharedMaterial;
         var shown = new List<string> { mat.mainTexture.name };
         Assert.Equal("Good", a.Label.text);
