@@ -74,9 +74,8 @@ public class MecanimEvents : MonoBehaviour {
             if (Events.ContainsKey(s2.nameHash)) {
 				if (targetReceiver != null)
 					targetReceiver.SendMessage(EVENT_PREFIX + Events[s2.nameHash] + EVENT_START_POSTFIX, SendMessageOptions.DontRequireReceiver);
-				// This log line looks up the current state too, so it throws unless that state is
-				// in EventNames.
-				if (Log) Debug.Log(new string(' ', 26 + Events[s.nameHash].Length) + "--->" + Events[s2.nameHash], animator);
+				// The indent follows the current state's name, none for a state not in EventNames.
+				if (Log) Debug.Log(new string(' ', 26 + (Events.ContainsKey(s.nameHash) ? Events[s.nameHash].Length : 0)) + "--->" + Events[s2.nameHash], animator);
 			}
         }
 

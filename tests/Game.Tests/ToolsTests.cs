@@ -84,8 +84,9 @@ public class ToolsTests : GameTest
             rec = Add<Tag>("Receiver");
             ev = Add<MecanimEvents>("Gem");
             ev.gameObject.AddComponent<Animator>().controller =
-                new AnimatorController("Idle", 0.1f).When("Drop", true, "GemDrop").When("Drop", false, "Idle");
+                new AnimatorController("Rest", 0.1f).When("Drop", true, "GemDrop").When("Drop", false, "Idle");
             ev.rules = new[] { "Drop=GemDropStart" };
+            ev.Log = true;
             ev.EventNames = new List<string> { "GemDrop", "Idle" };
             ev.targetReceiver = rec.transform;
         });
@@ -95,7 +96,9 @@ public class ToolsTests : GameTest
         Host.Run(0.3f);
         anim.SetBool("Drop", false);
         Host.Run(0.3f);
-        Assert.Equal(new[] { "DropStart", "IdleEnd", "IdleStart", "DropEnd" }, rec.Got);
+        anim.SetBool("Drop", true);
+        Host.Run(0.3f);
+        Assert.Equal(new[] { "DropStart", "IdleStart", "DropEnd", "DropStart", "IdleEnd" }, rec.Got);
     }
 
     [Fact]
