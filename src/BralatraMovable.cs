@@ -51,7 +51,9 @@ public abstract class BralatraMovable: MonoBehaviour
     initInfo.LastPosition = _animatorTransform.position;
     initInfo.Movable = this as MovablePlayer;
 
-    BralatraGameManager.Instance.InitInfos.Add(initInfo);
+    // Only players are registered: the readers of InitInfos use each one's MovablePlayer.
+    if (initInfo.Movable != null)
+      BralatraGameManager.Instance.InitInfos.Add(initInfo);
 
     OnAwake();
   }

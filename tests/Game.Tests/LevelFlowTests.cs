@@ -73,7 +73,14 @@ public class LevelFlowTests : GameTest
     public void Win_the_player_on_the_bed_of_its_group_finishes_it_and_the_win_panel_opens_once_it_sleeps()
     {
         bool won = false;
-        Play();
+        // A neutral bird takes no part in the win.
+        Play(content: () =>
+        {
+            SmallLevel.Default();
+            var bird = SmallLevel.Go("Bird", null);
+            SmallLevel.Go("NeutralBird", bird.transform).AddComponent<Animator>();
+            bird.AddComponent<MovableNeutral>();
+        });
         Messenger.AddListener("Win", () => won = true);
         var bed = Bed;
         var animator = UnityEngine.Object.FindObjectOfType<Animator>();
@@ -88,6 +95,7 @@ public class LevelFlowTests : GameTest
         Assert.False(H.Win.gameObject.activeSelf);
         Host.Run(0.2f);
         Assert.True(H.Win.gameObject.activeSelf);
+        Assert.DoesNotContain(Host.Log, l => l.StartsWith("Exception"));
     }
 
     [Fact]
