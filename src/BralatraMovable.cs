@@ -38,6 +38,8 @@ public abstract class BralatraMovable: MonoBehaviour
 
     _transform = transform;
     Animator = GetComponentInChildren<Animator>();
+    // Without an Animator the movable's own transform stands in for the animator's.
+    _animatorTransform = _transform;
     if (Animator != null)
     {
       _animatorTransform = Animator.transform;

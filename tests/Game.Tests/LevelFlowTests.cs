@@ -73,13 +73,14 @@ public class LevelFlowTests : GameTest
     public void Win_the_player_on_the_bed_of_its_group_finishes_it_and_the_win_panel_opens_once_it_sleeps()
     {
         bool won = false;
-        // A neutral bird takes no part in the win.
+        // Two neutral birds, one with no model yet: they take no part in the win.
         Play(content: () =>
         {
             SmallLevel.Default();
             var bird = SmallLevel.Go("Bird", null);
             SmallLevel.Go("NeutralBird", bird.transform).AddComponent<Animator>();
             bird.AddComponent<MovableNeutral>();
+            SmallLevel.Go("Bird", null).AddComponent<MovableNeutral>();
         });
         Messenger.AddListener("Win", () => won = true);
         var bed = Bed;
