@@ -273,7 +273,7 @@ public class BralatraQuestBalance : MonoBehaviour
         // Captured before any shrinking so win or lose can restore it.
         _initScale = Target.localScale;
 	    // Spawn keeps _sptS clear of each edge, e.g. Area.x 220 gives x in [-170,170] plus 36.
-	    Target.localPosition = new Vector3(Random.Range(-Area.x + _sptS, Area.x - _sptS) + _oX, Random.Range(-Area.y + _sptS, Area.y - _sptS), 0);
+	    Target.localPosition = new Vector3(Random.Range(-Area.x + _sptS, Area.x - _sptS) + _oX, Random.Range(-Area.y + _sptS, Area.y - _sptS) + _oY, 0);
 	    Ball.localPosition = Target.localPosition;
         _dir = Random.insideUnitCircle;
     }
@@ -295,7 +295,7 @@ public class BralatraQuestBalance : MonoBehaviour
 
         // The ball moves only if its 11-unit radius stays inside the field; otherwise it stays
         // put.
-        if (ballPos.x - _oX - 11f > -Area.x && Mathf.Abs(ballPos.y) + 11f < Area.y && ballPos.x - _oX + 11f < Area.x)
+        if (ballPos.x - _oX - 11f > -Area.x && Mathf.Abs(ballPos.y - _oY) + 11f < Area.y && ballPos.x - _oX + 11f < Area.x)
 		{
             Ball.localPosition = ballPos;
 		}
