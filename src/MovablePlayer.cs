@@ -419,8 +419,8 @@ public class MovablePlayer : BralatraMovable
 
         var finish = _cell.Special as SpecialFinish;
         var tr = finish.transform;
-        // Picks the turn animation from the sign of the raw yaw difference.
-        bool toRight = tr.localEulerAngles.y - _animatorTransform.localEulerAngles.y > 0f;
+        // Picks the turn animation from the sign of the shortest yaw difference, the way the turn goes.
+        bool toRight = Mathf.DeltaAngle(_animatorTransform.localEulerAngles.y, tr.localEulerAngles.y) > 0f;
         Animator.SetInteger("BedTurn", toRight ? 1 : -1);
         Animator.applyRootMotion = false;
 
