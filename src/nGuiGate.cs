@@ -26,8 +26,9 @@ public class nGuiGate : MonoBehaviour {
 		print(exists);
 		LockSprite.alpha = exists ? 0f : 1f;
 		collider.enabled = exists;
-		UpdateItem();
+		// Added first, so that UpdateItem deactivating the gate removes it again in OnDisable.
 		Messenger.AddListener("UpdtMap", UpdateItem);
+		UpdateItem();
 	}
 	
 	private void OnDisable() {
