@@ -190,10 +190,11 @@ public class BralatraGameManager : MonoBehaviour
 		var attemptsAvailable = nGuiAttempt.AttemptsAvailable();
 		if (!attemptsAvailable)
 		{
-			Donate.LastPanel = LoadingPanel;
-
 			if (Donate != null)
+			{
+				Donate.LastPanel = LoadingPanel;
 				NGUITools.SetActive(Donate.ThisPanel.gameObject, true);
+			}
 			else
 				Debug.LogWarning("DonatePanel not set!", this);
 
