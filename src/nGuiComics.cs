@@ -26,6 +26,11 @@ public class nGuiComics : MonoBehaviour {
 			TextureAnimation = transform.parent.GetComponentInChildren<nGuiTextureAnimation>();
 		}
 		TextureAnimation.enabled = false;
+		// A comic shown again waits for its delay too.
+		ButtonCollider.enabled = false;
+		if (TapGameObject != null) {
+			TapGameObject.SetActive(false);
+		}
 		TextureAnimation.GetComponent<MeshRenderer>().enabled = true;
 		var spriteParams = TextureAnimation.SpriteParamses[0];
 		Vector3 pos = TextureAnimation.transform.localPosition;
